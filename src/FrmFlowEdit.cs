@@ -7,7 +7,6 @@ using System.Data;
 using ZhiBanCommon;
 using System.Net;
 using BXD.localhost;
-using YCH.Basis.CSQueryOne;
 
 
 

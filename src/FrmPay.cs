@@ -6,10 +6,10 @@ using System.Windows.Forms;
 using System.Data;
 using ZhiBanCommon;
 using C1.Win.C1FlexGrid;
-using TELLEVAN.CommonClass;
+using YCH.CommonClass;
 using System.Net;
 using BXD.localhost;
-using JALRINIX.RemotePrint;
+using HD.RemotePrint;
 
 namespace BXD
 {
@@ -51,7 +51,7 @@ namespace BXD
         private Button btnPrintPreview;
         private static FrmPay defInstance = null;
 
-        private JALRINIX.RemotePrint.PrintControl m_Print = null;
+        private HD.RemotePrint.PrintControl m_Print = null;
         /// <summary>
 		/// Required designer variable.
 		/// </summary>
@@ -522,7 +522,7 @@ namespace BXD
             cmbBill.Items.Add("人民币");
             cmbBill.Text = cmbBill.Items[0].ToString();
             #endregion
-            m_strPersonCode = TELLEVAN.CommonClass.ModCommonVariable.g_CurrentPersonID;
+            m_strPersonCode = YCH.CommonClass.ModCommonVariable.g_CurrentPersonID;
             clsBXD param_bxd = new clsBXD();
             m_strPersonName = param_bxd.getPerName(m_strPersonCode);
             #region 初始化报销类别;

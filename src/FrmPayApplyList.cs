@@ -10,7 +10,7 @@ namespace BXD
     /// <summary>
     /// 付款申请
     /// </summary>
-    public class FrmPayApplyList : RalvaNixCommon.Form
+    public class FrmPayApplyList : ZhiBanCommon.Form
     {
         #region 变量
         private Label lblCompName;
@@ -28,7 +28,7 @@ namespace BXD
         private CheckBox chkunjieqing;
         private CheckBox chkPay;
         private CheckBox chkdisagree;
-        private RalvaNixCommon.MyC1FlexGrid c1FlexGrid1;
+        private ZhiBanCommon.MyC1FlexGrid c1FlexGrid1;
         private Button btnQuery;
         private Button btnAdd;
         private Button btnDel;
@@ -83,7 +83,7 @@ namespace BXD
             this.chkunjieqing = new System.Windows.Forms.CheckBox();
             this.chkPay = new System.Windows.Forms.CheckBox();
             this.chkdisagree = new System.Windows.Forms.CheckBox();
-            this.c1FlexGrid1 = new RalvaNixCommon.MyC1FlexGrid();
+            this.c1FlexGrid1 = new ZhiBanCommon.MyC1FlexGrid();
             this.btnQuery = new System.Windows.Forms.Button();
             this.btnAdd = new System.Windows.Forms.Button();
             this.btnDel = new System.Windows.Forms.Button();

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using System.Web.Services;
 using YCH.CommonClass;
-using YCH.DataBase;
 
 namespace BXD
 {

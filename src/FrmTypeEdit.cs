@@ -2,13 +2,13 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using TELLEVAN.CommonClass;
+using YCH.CommonClass;
 using HD.RemotePrint;
 using System.Net;
 
 namespace BXD
 {
-    public class FrmTypeEdit : RalvaNixCommon.Form
+    public class FrmTypeEdit : ZhiBanCommon.Form
     {
         private System.Windows.Forms.Label lblCompName;
         private System.Windows.Forms.Label lblCode;
