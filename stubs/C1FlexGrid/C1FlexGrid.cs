@@ -175,10 +175,11 @@ namespace C1.Win.C1FlexGrid
 					grid.View.Rows.Add();
 			}
 		}
+		// Rows keep at least the DataGridView's own height: lower rows show no Chinese text under Mono.
 		public int DefaultSize
 		{
 			get { return grid.View.RowTemplate.Height; }
-			set { grid.View.RowTemplate.Height = value; }
+			set { grid.View.RowTemplate.Height = Math.Max(value, grid.MinRowHeight); }
 		}
 		public Row this[int index]
 		{
@@ -200,6 +201,7 @@ namespace C1.Win.C1FlexGrid
 		internal readonly DataGridView View = new DataGridView();
 		internal readonly Column FixedColumn;
 		internal DataTable Table;
+		internal readonly int MinRowHeight;
 		private readonly RowCollection rows;
 		private readonly ColumnCollection cols;
 		private object dataSource;
@@ -218,6 +220,7 @@ namespace C1.Win.C1FlexGrid
 			FixedColumn = new Column(this, null);
 			rows = new RowCollection(this);
 			cols = new ColumnCollection(this);
+			MinRowHeight = View.RowTemplate.Height;
 			View.Dock = DockStyle.Fill;
 			View.AllowUserToAddRows = false;
 			View.AllowUserToDeleteRows = false;
@@ -226,12 +229,10 @@ namespace C1.Win.C1FlexGrid
 			View.BackgroundColor = SystemColors.Window;
 			View.CellBeginEdit += View_CellBeginEdit;
 			View.CellEndEdit += delegate(object s, DataGridViewCellEventArgs e) { OnAfterEdit(e.RowIndex + 1, e.ColumnIndex + 1); };
-			View.CurrentCellDirtyStateChanged += delegate
-			{
-				// A check box is taken as soon as it is ticked, as the real grid does.
-				if (View.IsCurrentCellDirty && View.CurrentCell is DataGridViewCheckBoxCell)
-					View.CommitEdit(DataGridViewDataErrorContexts.Commit);
-			};
+			// A check box is taken as soon as it is ticked (by mouse or space bar), as the real grid does.
+			View.CellContentClick += delegate { CommitCheckBox(); };
+			View.KeyUp += delegate(object s, KeyEventArgs e) { if (e.KeyCode == Keys.Space) CommitCheckBox(); };
+			View.CurrentCellDirtyStateChanged += delegate { CommitCheckBox(); };
 			View.CurrentCellChanged += delegate
 			{
 				if (AfterRowColChange != null)
@@ -433,6 +434,12 @@ namespace C1.Win.C1FlexGrid
 				c.ReadOnly = !(allowEditing && ((Column)c.Tag).AllowEditing);
 		}
 
+		private void CommitCheckBox()
+		{
+			if (View.IsCurrentCellInEditMode && View.CurrentCell is DataGridViewCheckBoxCell)
+				View.EndEdit();
+		}
+
 		private void OnAfterEdit(int row, int col)
 		{
 			if (AfterEdit != null)
@@ -476,7 +483,11 @@ namespace C1.Win.C1FlexGrid
 			Rectangle cell = View.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false);
 			placingEditor = true;
 			editor.Bounds = new Rectangle(editor.Parent.PointToClient(View.PointToScreen(cell.Location)), cell.Size);
-			editor.Text = Convert.ToString(View.Rows[e.RowIndex].Cells[e.ColumnIndex].Value);
+			string text = Convert.ToString(View.Rows[e.RowIndex].Cells[e.ColumnIndex].Value);
+			if (editor is ComboBox)
+				((ComboBox)editor).SelectedIndex = ((ComboBox)editor).FindStringExact(text);
+			else
+				editor.Text = text;
 			placingEditor = false;
 			editor.Visible = true;
 			editor.BringToFront();
