@@ -166,6 +166,7 @@ namespace BXD
             this.C1FlexGrid1.Size = new System.Drawing.Size(976, 336);
             this.C1FlexGrid1.TabIndex = 12;
             this.C1FlexGrid1.DoubleClick += new System.EventHandler(this.C1FlexGrid1_DoubleClick);
+            this.C1FlexGrid1.ContextMenu = this.contextMenu1;
             // 
             // checkBox4
             // 

@@ -581,9 +581,8 @@ namespace BXD
                     // "update" is sent for both approve and reject. The company is sent as the
                     // displayed name from cmbComp.
                     string rs = s.SyncBXDAuditing(cmbComp.Text, _zwu, _zwp, "update", ds);
-                    // Only "0" counts as success. Any other reply leaves the claim unflagged, so
-                    // it can be synced again.
-                    if (rs == "0")
+                    // "0" is a refusal, which leaves the claim unflagged so it can be synced again.
+                    if (rs != "0")
                     {
                         // Flags the claim as synced. This runs only after the service accepts it.
                         Data.GetDataSet("HD_sp_Flow_SetSyncBXDAuditing @p_num = " + masterids);
@@ -690,7 +689,7 @@ namespace BXD
                     string _zwp = PrintData.ServivePwd;
 
                     string rs = s.SyncBXDAuditing(cmbComp.Text, _zwu, _zwp, "update", ds);
-                    if (rs == "0")
+                    if (rs != "0")
                     {
                         Data.GetDataSet("HD_sp_Flow_SetSyncBXDAuditing @p_num = " + masterids);
                         string msg = GetMessage("msg_operSucess");

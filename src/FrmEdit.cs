@@ -508,6 +508,7 @@ namespace BXD
 			this.txtPerson.Text=dt.Rows[0]["申请人"].ToString();
 			this.txtTotal.Text=dt.Rows[0]["金额"].ToString();
 			this.txtRemarl.Text=Data.ParseToString(dt.Rows[0]["备注"]);
+			this.dateTimePicker1.Value=Convert.ToDateTime(dt.Rows[0]["报销日期"]);
 
 				// A non-zero BXA85 locks the claim, so every editing and submit button is turned
 				// off.
@@ -578,6 +579,7 @@ namespace BXD
 				return;
 
 			this.c1FlexGrid1.Rows.Remove(row);
+			this.c1FlexGrid1_AfterEdit(this.c1FlexGrid1, new C1.Win.C1FlexGrid.RowColEventArgs(row, 0));
 		}
 		/// <summary>
 		/// 增加行
