@@ -660,7 +660,7 @@ namespace BXD
 				}
 				txtTypeName.Text=Data.ParseToString(flowTable.Rows[0]["名称"]);
 				txtRemark.Text=Data.ParseToString(flowTable.Rows[0]["备注"]);
-				cmbType.SelectedValue=Data.ParseToString(flowTable.Rows[0]["sysTypeID"]);
+				cmbType.SelectedValue=flowTable.Rows[0]["sysTypeID"];
 				
 			}
 

@@ -611,7 +611,7 @@ when 2 then '未付款' when 3 then '部分付款' when 4 then '已结清'when 5
             txtApply.Text = dt.Rows[0]["报销人"].ToString();
             // Setting SelectedValue raises cmbType_SelectedValueChanged, which fills txtRange from
             // sb_FlowType.
-            cmbType.SelectedValue = dt.Rows[0]["类别"].ToString();
+            cmbType.SelectedValue = dt.Rows[0]["类别"];
             txtRange.Text = "";
             cmbBill.Text = dt.Rows[0]["币种"].ToString();
             txtTotal.Text = dt.Rows[0]["批准金额"].ToString();

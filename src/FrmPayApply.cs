@@ -799,7 +799,7 @@ end
 			txtMoney.Text    = Data.ParseToString(dt.Rows[0]["申请金额"]);
 			// This needs the DataSource bound in Load first. That is why getData is only called at
 			// the end of Load.
-			cmbPayFormat.SelectedValue = Data.ParseToString(dt.Rows[0]["付款方式"]);
+			cmbPayFormat.SelectedValue = Convert.ChangeType(dt.Rows[0]["付款方式"], ((DataTable)cmbPayFormat.DataSource).Columns["付款编号"].DataType);
 			txtBankCode.Text = Data.ParseToString(dt.Rows[0]["开户行"]);
 			txtReason.Text   = Data.ParseToString(dt.Rows[0]["申请事由"]);
 			txtCustomer.Text = Data.ParseToString(dt.Rows[0]["单位"]);

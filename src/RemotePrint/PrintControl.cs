@@ -22,7 +22,19 @@ namespace HD.RemotePrint
 		{
 			document.PrintPage += delegate(object sender, PrintPageEventArgs e)
 			{
-				Draw(e.Graphics);
+				// 先画在一张 200 dpi 的图上再印：Mono 的打印机绘图会丢失文字
+				Rectangle page = e.PageBounds;
+				using (Bitmap picture = new Bitmap(page.Width * 2, page.Height * 2))
+				{
+					picture.SetResolution(100, 100);
+					using (Graphics g = Graphics.FromImage(picture))
+					{
+						g.Clear(Color.White);
+						g.ScaleTransform(2, 2);
+						Draw(g);
+					}
+					e.Graphics.DrawImage(picture, 0, 0, page.Width, page.Height);
+				}
 				e.HasMorePages = false;
 			};
 		}
@@ -33,9 +45,12 @@ namespace HD.RemotePrint
 			data.LoadXml(xml);
 			XmlNode setting = data.SelectSingleNode("/root/pagesetting");
 			PageSettings page = document.DefaultPageSettings;
-			page.Landscape = setting.SelectSingleNode("landscape").InnerText == "true";
-			// 纸张和页边距以毫米给出
-			page.PaperSize = new PaperSize(setting.SelectSingleNode("paperkind").InnerText, Inch(setting, "paperwidth"), Inch(setting, "paperheight"));
+			// 纸张和页边距以毫米给出；横向时直接给出横放的纸张（Mono 的预览不理会 Landscape）
+			int width = Inch(setting, "paperwidth"), height = Inch(setting, "paperheight");
+			if (setting.SelectSingleNode("landscape").InnerText == "true")
+				page.PaperSize = new PaperSize(setting.SelectSingleNode("paperkind").InnerText, height, width);
+			else
+				page.PaperSize = new PaperSize(setting.SelectSingleNode("paperkind").InnerText, width, height);
 			page.Margins = new Margins(Inch(setting, "pageleft"), Inch(setting, "pageright"), Inch(setting, "pagetop"), Inch(setting, "pagebottom"));
 		}
 
@@ -54,7 +69,7 @@ namespace HD.RemotePrint
 			using (PrintPreviewDialog dialog = new PrintPreviewDialog())
 			{
 				dialog.Document = document;
-				dialog.WindowState = FormWindowState.Maximized;
+				dialog.Bounds = Screen.PrimaryScreen.WorkingArea;
 				dialog.ShowDialog();
 			}
 		}
@@ -116,9 +131,9 @@ namespace HD.RemotePrint
 			{
 				format.Alignment = Align(e.GetAttribute("align"));
 				format.LineAlignment = e.Name == "td" ? StringAlignment.Center : Align(e.GetAttribute("valign"));
-				if (e.GetAttribute("direction") == "virtical")
-					format.FormatFlags = StringFormatFlags.DirectionVertical;
-				g.DrawString(e.InnerText, font, brush, r, format);
+				// 竖排：一字一行
+				string text = e.GetAttribute("direction") == "virtical" ? string.Join("\n", e.InnerText.ToCharArray()) : e.InnerText;
+				g.DrawString(text, font, brush, r, format);
 			}
 		}
 
