@@ -3,11 +3,12 @@
 use dbZhiBan;
 delimiter //
 
--- the user's role codes, comma-joined
+-- the user's role codes, comma-joined; 0, which no step has, for a user without roles, since
+-- callers put the list into IN (...)
 create or replace function YCH_fn_GetUserRoles(p_userId int, p_kind int) returns varchar(500)
 reads sql data
 begin
-  return (select ifnull(group_concat(cRoleCode order by cRoleCode), '') from sb_UserRole where sysUserID = p_userId);
+  return (select ifnull(group_concat(cRoleCode order by cRoleCode), '0') from sb_UserRole where sysUserID = p_userId);
 end //
 
 -- the flow an order would start: -1 no such order, -2 already submitted, -3 no flow, else the flow id

@@ -45,7 +45,7 @@ namespace BXD.Tests
 			{
 				bool all = steps[i].StartsWith("all:");
 				foreach (string role in steps[i].Replace("all:", "").Split(','))
-					Data.ExecuteNoneQuery("insert into oo_Step (sysFlowID,iStep,iRoleID,cRoleName,bAllFinish) values (@p0,@p1,@p2,'角色',@p3)", flow, i + 1, role, all ? 1 : 0);
+					Data.ExecuteNoneQuery("insert into oo_Step (sysFlowID,iStep,iRoleID,cRoleName,bAllFinish) values (@p0,@p1,@p2,(select cRoleName from sb_Role where cRoleCode=@p2),@p3)", flow, i + 1, role, all ? 1 : 0);
 			}
 			return flow;
 		}
