@@ -11,15 +11,14 @@ namespace BXD
 	/// </summary>
 	public class Data
 	{
-		private static DbProviderFactory Factory
-		{
-			get { return DbProviderFactories.GetFactory(ConfigurationManager.ConnectionStrings["ZhiBan"].ProviderName); }
-		}
+		// 在第一次使用时读取：Mono 在调用 Web Service 之后会换掉配置的读取方式
+		private static readonly ConnectionStringSettings Setting = ConfigurationManager.ConnectionStrings["ZhiBan"];
+		private static readonly DbProviderFactory Factory = DbProviderFactories.GetFactory(Setting.ProviderName);
 
 		private static DbConnection Open()
 		{
 			DbConnection conn = Factory.CreateConnection();
-			conn.ConnectionString = ConfigurationManager.ConnectionStrings["ZhiBan"].ConnectionString;
+			conn.ConnectionString = Setting.ConnectionString;
 			conn.Open();
 			return conn;
 		}

@@ -55,7 +55,7 @@ namespace BXD.Tests
 		{
 			var sql = new ArrayList();
 			decimal serial = Data.ParseToDecimal(Data.GetOneResult("select ifnull(max(BXA02),202600000000000000)+1 from GDLBXA"));
-			sql.Add("insert into GDLBXA (BXA02,BXA06,BXA07,BXA08,BXA13,BXA14,BXA18,BXA23,BXA85,BXA90) values (@p2,now(),'人民币',@p0,'0001','张三','总公司',@p1,0,0)");
+			sql.Add("insert into GDLBXA (BXA02,BXA06,BXA07,BXA08,BXA13,BXA14,BXA18,BXA23,BXA85,BXA90) values (@p2,now() - interval 1 hour,'人民币',@p0,'0001','张三','总公司',@p1,0,0)");
 			for (int i = 0; i < lines.Length; i++)
 				sql.Add("insert into GDLBXB (BXB02,BXB03,BXB06,BXB08,BXB12,BXB90) values ((select max(BXA01) from GDLBXA),'" + (i + 1) + "','差旅费','" + lines[i] + "','出差',0)");
 			sql.Add("select max(BXA01) from GDLBXA");
@@ -78,6 +78,18 @@ namespace BXD.Tests
 		public static void Click(object form, string button)
 		{
 			Get<Button>(form, button).PerformClick();
+		}
+
+		/// <summary>Edits a cell as the user does; a column with an editor control only opens it.</summary>
+		public static void Edit(C1.Win.C1FlexGrid.C1FlexGrid grid, int row, string column, string text)
+		{
+			DataGridView view = grid.Controls.OfType<DataGridView>().Single();
+			view.CurrentCell = view.Rows[row - 1].Cells[view.Columns[column].Index];
+			view.BeginEdit(true);
+			if (view.EditingControl == null)
+				return;
+			view.EditingControl.Text = text;
+			view.EndEdit();
 		}
 
 		public static object Call(object target, string method, params object[] args)
@@ -129,9 +141,9 @@ namespace BXD.Tests
 					handled.Add(f);
 					FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
 					Messages.Add((string)text.GetValue(f));
-					bool yesNo = f.Controls.OfType<Button>().Any(b => b.DialogResult == DialogResult.Yes);
-					f.DialogResult = yesNo ? Answer : DialogResult.OK;
-					f.Close();
+					Button button = f.Controls.OfType<Button>().FirstOrDefault(b => b.Text == Answer.ToString())
+						?? f.Controls.OfType<Button>().First(b => b.Text == "OK");
+					button.PerformClick();
 				}
 				else if (handlers.ContainsKey(f.GetType()) && handlers[f.GetType()].Count > 0 && f.Modal)
 				{
