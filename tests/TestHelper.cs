@@ -62,6 +62,14 @@ namespace BXD.Tests
 			return Data.ExecuteMultiResult(sql, lines.Sum(), kind, serial);
 		}
 
+		/// <summary>Submits an order and syncs it, as FrmEdit's 提交 does.</summary>
+		public static void Submit(string id)
+		{
+			Assert.True(int.Parse(Data.GetOneResult("HD_sp_SubmitBXD @p_ID=" + id)) > 0);
+			using (FrmEdit edit = new FrmEdit())
+				Ui.Call(edit, "insertSync", id);
+		}
+
 		public static string Serial(string id)
 		{
 			return Data.GetOneResult("select BXA02 from GDLBXA where BXA01=@p0", id);
