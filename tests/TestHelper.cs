@@ -100,6 +100,13 @@ namespace BXD.Tests
 			view.EndEdit();
 		}
 
+		/// <summary>Double-clicks a row of the grid.</summary>
+		public static void DoubleClick(C1.Win.C1FlexGrid.C1FlexGrid grid, int row)
+		{
+			grid.Row = row;
+			Call(grid.Controls.OfType<DataGridView>().Single(), "OnDoubleClick", EventArgs.Empty);
+		}
+
 		public static object Call(object target, string method, params object[] args)
 		{
 			return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
