@@ -20,7 +20,7 @@ create table if not exists GDLBXA (
   BXA07 varchar(20),              -- 币种
   BXA08 decimal(18,2),            -- 申报金额
   BXA09 decimal(18,2),            -- 批准金额
-  BXA10 decimal(18,2),            -- 已付金额
+  BXA10 decimal(18,2) default 0,  -- 已付金额
   BXA11 varchar(500),             -- 审批意见
   BXA12 datetime,
   BXA13 varchar(50),              -- person code
@@ -53,7 +53,7 @@ create table if not exists GDLBXB (
   BXB07 varchar(20),
   BXB08 decimal(18,2),            -- 金额
   BXB09 decimal(18,2),            -- 批准金额
-  BXB10 decimal(18,2),            -- 已付金额
+  BXB10 decimal(18,2) default 0,  -- 已付金额
   BXB11 varchar(500),             -- 审批意见
   BXB12 varchar(500),             -- 事由
   BXB13 tinyint(1) default 0,     -- synced
