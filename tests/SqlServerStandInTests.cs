@@ -136,6 +136,14 @@ namespace BXD.Tests
 		}
 
 		[Fact]
+		public void Parameter_values_pass_unchanged()
+		{
+			Assert.True(Data.ExecuteNoneQuery("update sb_User set cPassword=@p0,imgDigit=@p1 where sysUserID=1", "a'b\\c", new byte[] { 0, 39, 92, 255 }));
+			Assert.Equal("a'b\\c", Data.GetOneResult("select cPassword from sb_User where sysUserID=@p0", 1));
+			Assert.Equal("0027 5CFF", Data.GetOneResult("select concat(hex(left(imgDigit,2)),' ',hex(right(imgDigit,2))) from sb_User where sysUserID=1"));
+		}
+
+		[Fact]
 		public void GetOneResult_is_empty_for_no_row_and_for_null()
 		{
 			Assert.Equal("", Data.GetOneResult("select cDeptName from sb_Department where cDeptCode='none'"));

@@ -42,10 +42,11 @@ namespace SqlServerStandIn
 		internal readonly MySqlConnection Inner = new MySqlConnection();
 		private static readonly Dictionary<string, IList<string>> Procedures = new Dictionary<string, IList<string>>(StringComparer.OrdinalIgnoreCase);
 
+		// Parameters are sent for the sql_mode that Open sets: backslashes are plain text.
 		public override string ConnectionString
 		{
 			get { return Inner.ConnectionString; }
-			set { Inner.ConnectionString = value; }
+			set { Inner.ConnectionString = new MySqlConnectionStringBuilder(value) { NoBackslashEscapes = true }.ConnectionString; }
 		}
 		public override string Database
 		{
