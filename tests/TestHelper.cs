@@ -55,7 +55,7 @@ namespace BXD.Tests
 		{
 			var sql = new ArrayList();
 			decimal serial = Data.ParseToDecimal(Data.GetOneResult("select ifnull(max(BXA02),202600000000000000)+1 from GDLBXA"));
-			sql.Add("insert into GDLBXA (BXA02,BXA06,BXA07,BXA08,BXA13,BXA14,BXA18,BXA23,BXA81,BXA85,BXA90) values (@p2,now() - interval 1 hour,'人民币',@p0,'0001','张三','总公司',@p1,'0001',0,0)");
+			sql.Add("insert into GDLBXA (BXA02,BXA06,BXA07,BXA08,BXA13,BXA14,BXA18,BXA23,BXA81,BXA85,BXA90) values (@p2,curdate(),'人民币',@p0,'0001','张三','总公司',@p1,'0001',0,0)");
 			for (int i = 0; i < lines.Length; i++)
 				sql.Add("insert into GDLBXB (BXB02,BXB03,BXB06,BXB08,BXB12,BXB90) values ((select max(BXA01) from GDLBXA),'" + (i + 1) + "','差旅费','" + lines[i] + "','出差',0)");
 			sql.Add("select max(BXA01) from GDLBXA");
