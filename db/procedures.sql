@@ -131,11 +131,11 @@ begin
     where A.BXA02 = p_num;
 end //
 
--- list approval: the lines' own amounts are approved
+-- list approval: a line keeps the amount an earlier step approved, else its own amount is approved
 create or replace procedure HD_sp_Flow_UpdateSubBxd2(in p_userNum varchar(50), in p_userName varchar(50), in p_num decimal(18,0))
 begin
   update GDLBXB B inner join GDLBXA A on A.BXA01 = B.BXB02
-    set B.BXB09 = B.BXB08
+    set B.BXB09 = ifnull(B.BXB09, B.BXB08)
     where A.BXA02 = p_num and ifnull(B.BXB90, 0) = 0;
 end //
 

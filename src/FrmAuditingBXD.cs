@@ -541,8 +541,8 @@ namespace BXD
                       ",@p_passMoney=" + Data.ParseToDecimal(C1FlexGrid1.Rows[i]["批准金额"]).ToString() + ",@p_passOpinion='" + EscapeSql(Data.ParseToString(C1FlexGrid1.Rows[i]["审批意见"]).ToString()) + "'";
                 sqlarr.Add(sql);
             }
-            // The header amount comes from txtPassMoney, which holds the line total from the last
-            // row or column change, not a fresh sum.
+            // The header amount is the lines' approved total, summed afresh so the last edit counts.
+            C1FlexGrid1_AfterRowColChange(null, null);
             sql = "HD_sp_Flow_UpdateMainBxd  @p_userNum='" + perid + "',@p_userName='" + pername + "',@p_num=" + masterids + ",@p_passMoney=" + Data.ParseToDecimal(txtPassMoney.Text).ToString() +
                    ",@p_passOpinion='" + EscapeSql(Data.ParseToString(txtOpinion.Text).ToString()) + "'";
             sqlarr.Add(sql);
@@ -725,8 +725,8 @@ namespace BXD
         }
 
         /// <summary>
-        /// Recomputes the approved total whenever the cursor moves. An edited amount is counted
-        /// only after the user leaves the cell. For example, lines of 100 and 50.5 give 150.5.
+        /// Recomputes the approved total whenever the cursor moves, and when 批准 is pressed.
+        /// For example, lines of 100 and 50.5 give 150.5.
         /// </summary>
         private void C1FlexGrid1_AfterRowColChange(object sender, C1.Win.C1FlexGrid.RangeEventArgs e)
         {

@@ -105,6 +105,53 @@ namespace BXD.Tests
 		}
 
 		[Fact]
+		public void The_detail_sends_the_total_with_the_last_edit()
+		{
+			using (var dialogs = new Dialogs())
+			{
+				FrmAuditingBXD detail = FrmAuditingBXD.DefInstance;
+				detail.txtNum.Text = Db.Serial(second);
+				detail.Show();
+				Ui.Edit(Ui.Get<MyC1FlexGrid>(detail, "C1FlexGrid1"), 1, "批准金额", "15");
+				Password(dialogs, "123");
+				detail.btnPass.PerformClick();
+				Assert.Equal("2 15.00 1", Status(second));
+				detail.Close();
+			}
+		}
+
+		[Fact]
+		public void The_list_keeps_the_amounts_an_earlier_step_approved()
+		{
+			Db.Reset();
+			Db.Flow("2", 0, 1000, "1", "2");
+			string id = Db.Order(2, 300m, 150.50m);
+			Db.Submit(id);
+			Program.SignIn("lisi");
+			using (var dialogs = new Dialogs())
+			{
+				FrmAuditingBXD detail = FrmAuditingBXD.DefInstance;
+				detail.txtNum.Text = Db.Serial(id);
+				detail.Show();
+				Ui.Edit(Ui.Get<MyC1FlexGrid>(detail, "C1FlexGrid1"), 2, "批准金额", "100");
+				Password(dialogs, "123");
+				detail.btnPass.PerformClick();
+				detail.Close();
+
+				Program.SignIn("wangwu");
+				FrmAuditList list = FrmAuditList.DefInstance;
+				list.Show();
+				Ui.Get<MyC1FlexGrid>(list, "C1FlexGrid1").Rows[1]["选择"] = true;
+				Password(dialogs, "123");
+				Ui.Click(list, "btnPass");
+				Assert.Equal("操作成功", dialogs.Last);
+				list.Close();
+			}
+			Assert.Equal("2 400.00 1", Status(id));
+			Assert.Equal("300.00,100.00", Data.GetOneResult("select group_concat(BXB09 order by BXB03) from GDLBXB where BXB02=" + id));
+		}
+
+		[Fact]
 		public void The_detail_is_read_only_when_it_is_not_the_users_turn()
 		{
 			Program.SignIn("wangwu");
