@@ -30,6 +30,18 @@ namespace BXD.Tests
 			dialogs.On<InputBox>(f => { Ui.Get<TextBox>(f, "txtPwd").Text = password; Ui.Click(f, "btnOK"); });
 		}
 
+		/// <summary>Opens the order in FrmAuditingBXD, sets one line's 批准金额 without leaving the cell, and approves.</summary>
+		private static void ApproveInDetail(Dialogs dialogs, string id, int line, string amount)
+		{
+			FrmAuditingBXD detail = FrmAuditingBXD.DefInstance;
+			detail.txtNum.Text = Db.Serial(id);
+			detail.Show();
+			Ui.Edit(Ui.Get<MyC1FlexGrid>(detail, "C1FlexGrid1"), line, "批准金额", amount);
+			Password(dialogs, "123");
+			detail.btnPass.PerformClick();
+			detail.Close();
+		}
+
 		private static string Status(string id)
 		{
 			return Data.GetOneResult("select concat(BXA85,' ',ifnull(BXA09,''),' ',ifnull(BXA20,'')) from GDLBXA where BXA01=" + id);
@@ -108,16 +120,8 @@ namespace BXD.Tests
 		public void The_detail_sends_the_total_with_the_last_edit()
 		{
 			using (var dialogs = new Dialogs())
-			{
-				FrmAuditingBXD detail = FrmAuditingBXD.DefInstance;
-				detail.txtNum.Text = Db.Serial(second);
-				detail.Show();
-				Ui.Edit(Ui.Get<MyC1FlexGrid>(detail, "C1FlexGrid1"), 1, "批准金额", "15");
-				Password(dialogs, "123");
-				detail.btnPass.PerformClick();
-				Assert.Equal("2 15.00 1", Status(second));
-				detail.Close();
-			}
+				ApproveInDetail(dialogs, second, 1, "15");
+			Assert.Equal("2 15.00 1", Status(second));
 		}
 
 		[Fact]
@@ -130,14 +134,7 @@ namespace BXD.Tests
 			Program.SignIn("lisi");
 			using (var dialogs = new Dialogs())
 			{
-				FrmAuditingBXD detail = FrmAuditingBXD.DefInstance;
-				detail.txtNum.Text = Db.Serial(id);
-				detail.Show();
-				Ui.Edit(Ui.Get<MyC1FlexGrid>(detail, "C1FlexGrid1"), 2, "批准金额", "100");
-				Password(dialogs, "123");
-				detail.btnPass.PerformClick();
-				detail.Close();
-
+				ApproveInDetail(dialogs, id, 2, "100");
 				Program.SignIn("wangwu");
 				FrmAuditList list = FrmAuditList.DefInstance;
 				list.Show();
