@@ -13,7 +13,7 @@ use dbZhiBan;
 -- 报销单 / 付款申请 header; BXA23 2 claim, 3 payment request; BXA85 status (0 未提交 … 9 未批准)
 create table if not exists GDLBXA (
   BXA01 int not null auto_increment primary key,
-  BXA02 decimal(18,0),            -- 流水号
+  BXA02 decimal(18,0) unique,     -- 流水号 (max+1 at save: a serial taken at the same time is refused)
   BXA03 int,                      -- category, sb_FlowType.sysTypeID
   BXA04 int,                      -- flow state, oo_FlowState.sysFlStID
   BXA06 datetime,                 -- 报销日期

@@ -574,6 +574,7 @@ namespace BXD
 			InputBox frm = new InputBox();
 			System.Windows.Forms.DialogResult ret1 = frm.ShowDialog();
 			bool ret2 = frm.IsValid;
+			frm.Dispose();
 
 			// Cancelling the dialog does nothing; a wrong password only shows a message.
 			if(ret1 != System.Windows.Forms.DialogResult.Yes)
@@ -613,6 +614,7 @@ namespace BXD
 			InputBox frm = new InputBox();
 			System.Windows.Forms.DialogResult ret1 = frm.ShowDialog();
 			bool ret2 = frm.IsValid;
+			frm.Dispose();
 
 			if(ret1 != System.Windows.Forms.DialogResult.Yes)
 				return;
@@ -685,16 +687,15 @@ namespace BXD
 					/*******推送网络中心********/
 					// 取得设置的Web Service 地址
 					BXD.localhost.Sync ws = null;
-					// A failed constructor is ignored here, which leaves ws null for the lines
-					// that follow.
-					try{ws =new BXD.localhost.Sync(PrintData.ServiceIP);}catch{}
-					// Timeout is in milliseconds.
-					ws.Timeout = 600000000;
-					System.Net.ICredentials myCred = System.Net.CredentialCache.DefaultCredentials;  
-					ws.Credentials = myCred;
 					
 					try
 					{
+						// A bad service address fails here and reaches the sync failure message below.
+						ws =new BXD.localhost.Sync(PrintData.ServiceIP);
+						// Timeout is in milliseconds.
+						ws.Timeout = 600000000;
+						System.Net.ICredentials myCred = System.Net.CredentialCache.DefaultCredentials;  
+						ws.Credentials = myCred;
 						System.Data.DataSet ds = Data.GetDataSet("HD_sp_Flow_GetSyncBXDAuditing @p_num = " + num);
 						// The four result tables are renamed in this fixed order, so the stored
 						// procedure must return them in this order.
@@ -799,13 +800,13 @@ namespace BXD
 					/*******推送网络中心********/
 					// 取得设置的Web Service 地址
 					BXD.localhost.Sync ws = null;
-					try{ws =new BXD.localhost.Sync(PrintData.ServiceIP);}catch{}
-					ws.Timeout = 600000000;
-					System.Net.ICredentials myCred = System.Net.CredentialCache.DefaultCredentials;  
-					ws.Credentials = myCred;
 					
 					try
 					{
+						ws =new BXD.localhost.Sync(PrintData.ServiceIP);
+						ws.Timeout = 600000000;
+						System.Net.ICredentials myCred = System.Net.CredentialCache.DefaultCredentials;  
+						ws.Credentials = myCred;
 						System.Data.DataSet ds =  Data.GetDataSet("HD_sp_Flow_GetSyncBXDAuditing @p_num = " + num);
 						ds.Tables[0].TableName = "GDLBXA";
 						ds.Tables[1].TableName = "GDLBXB";

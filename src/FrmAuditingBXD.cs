@@ -505,6 +505,7 @@ namespace BXD
             DialogResult dr = frm.ShowDialog();
             // Stored on the form, so callers can read whether the last password check passed.
             BlValid = frm.IsValid;
+            frm.Dispose();
             // Closing or cancelling the password dialog returns silently. The validity message
             // appears only after a Yes.
             if (dr != DialogResult.Yes)
@@ -552,20 +553,14 @@ namespace BXD
             {
                 #region 同步到账务报销单
                 localhost.Sync s = null;
-                 try
-                 {
-                    s = new localhost.Sync(PrintData.ServiceIP);
-                 }
-                 catch (Exception e3)
-                 {
-                     string strex = e3.Message;
-                 }
-                    // The timeout is in milliseconds. 600000000 ms is about 166 hours.
-                    s.Timeout = 600000000;
-                    s.Credentials = System.Net.CredentialCache.DefaultCredentials;
                 //MemberFunction.同步数据到账务系统
                 try
                 {
+                    // A bad service address fails here and reaches the sync failure message below.
+                    s = new localhost.Sync(PrintData.ServiceIP);
+                    // The timeout is in milliseconds. 600000000 ms is about 166 hours.
+                    s.Timeout = 600000000;
+                    s.Credentials = System.Net.CredentialCache.DefaultCredentials;
                     DataSet ds = Data.GetDataSet("HD_sp_Flow_GetSyncBXDAuditing @p_num = " + masterids);
                     // The accounting service expects these four table names. The procedure must
                     // return at least four tables, or the indexer throws, the catch below handles
@@ -624,6 +619,7 @@ namespace BXD
             InputBox frm = new InputBox();
             DialogResult dr = frm.ShowDialog();
             bool blValid = frm.IsValid;
+            frm.Dispose();
             if (dr != DialogResult.Yes)
                 return;
             if (!blValid)
@@ -667,18 +663,12 @@ namespace BXD
             {
                 #region 同步到账务报销单
                 localhost.Sync s = null;
-                try
-                {
-                    s = new localhost.Sync(PrintData.ServiceIP);
-                }
-                catch
-                {
-                }
-                s.Timeout = 600000000;
-                s.Credentials = System.Net.CredentialCache.DefaultCredentials;
                 //MemberFunction.同步数据到账务系统
                 try
                 {
+                    s = new localhost.Sync(PrintData.ServiceIP);
+                    s.Timeout = 600000000;
+                    s.Credentials = System.Net.CredentialCache.DefaultCredentials;
                     DataSet ds = Data.GetDataSet("HD_sp_Flow_GetSyncBXDAuditing @p_num = " + masterids);
                     ds.Tables[0].TableName = "GDLBXA";
                     ds.Tables[1].TableName = "GDLBXB";

@@ -630,6 +630,7 @@ namespace BXD
 				frm.OrderID=BillID;
 				frm.OrderType="2";
 				DialogResult dr=frm.ShowDialog();
+				frm.Dispose();
 
 				if(dr!=DialogResult.Yes)
 					return;
@@ -731,7 +732,7 @@ namespace BXD
 					for(int i=1;i<this.c1FlexGrid1.Rows.Count;i++)
 					{
 						strSQL="insert into GDlBXB(BXB02,BXB03,BXB04,BXB05,BXB06,BXB07,BXB08,BXB12,BXB80,BXB81,BXB82,"
-								+"BXB86,BXB90) values (ident_current('GDLBXA'),'"
+								+"BXB86,BXB90) values ((select BXA01 from GDLBXA where BXA02=@p0),'"
 								+SqlText(Data.ParseToString(this.c1FlexGrid1.Rows[i]["行号"]))+"','"+SqlText(Data.ParseToString(this.c1FlexGrid1.Rows[i]["发票号"]))+"','"
 								+SqlText(Data.ParseToString(this.c1FlexGrid1.Rows[i]["费用编号"]))+"','"+SqlText(Data.ParseToString(this.c1FlexGrid1.Rows[i]["费用名称"]))
 								+"','" + SqlText(this.cmbcurrency.Text.Trim()) +"','"+SqlText(Data.ParseToString(this.c1FlexGrid1.Rows[i]["金额"]))+"','"+SqlText(Data.ParseToString(this.c1FlexGrid1.Rows[i]["事由"]))
@@ -756,11 +757,11 @@ namespace BXD
 					{
 						// This last select returns the new header key, which becomes BillID so
 						// that later saves take the update branch.
-						arrSQL.Add("select ident_current('GDLBXA')");
+						arrSQL.Add("select BXA01 from GDLBXA where BXA02=@p0");
 						// The header insert, line inserts, freight inserts and the closing
-						// identity select go to ExecuteMultiResult as one batch; the lines rely on
-						// ident_current('GDLBXA') for their BXB02, so the header must stay first.
-						BillID=Data.ExecuteMultiResult(arrSQL);
+						// select go to ExecuteMultiResult as one batch; the lines find their BXB02
+						// through the header's serial (@p0, unique), so the header must stay first.
+						BillID=Data.ExecuteMultiResult(arrSQL,Data.ParseToDecimal(this.txtCode.Text));
 					}
 				}
 				catch(Exception ex)
@@ -873,16 +874,10 @@ namespace BXD
 			localhost.Sync sync=null;
 			try
 			{
+				// A bad service address fails here and its message is shown by the catch below.
 				sync=new localhost.Sync(PrintData.ServiceIP);
-
-			}
-			catch{}
-			// If construction failed above, sync is still null and this line throws outside any
-			// try, so the exception reaches the submit handler's catch.
-			sync.Timeout=600000000;
-			sync.Credentials=System.Net.CredentialCache.DefaultCredentials;
-			try
-			{
+				sync.Timeout=600000000;
+				sync.Credentials=System.Net.CredentialCache.DefaultCredentials;
 				string strSQL="\r\nbegin\r\n"+
 					"\tdeclare @flowid decimal(18,0)\r\n"+
 					"\tselect @flowid=[BXA04] from GDLBXA where BXA01='"+SqlText(sysTypeID)+"'\r\n"+

@@ -458,9 +458,9 @@ namespace BXD
 			{
 
 				//做数据交换
-				string tempRole=c1FlexGrid1.Rows[therow]["角色"].ToString();
+				string tempRole=Data.ParseToString(c1FlexGrid1.Rows[therow]["角色"]);
 				bool tempValue=(bool)c1FlexGrid1.Rows[therow]["需要全部通过"];
-				string tempRoleId=c1FlexGrid1.Rows[therow]["角色ID"].ToString();
+				string tempRoleId=Data.ParseToString(c1FlexGrid1.Rows[therow]["角色ID"]);
 				c1FlexGrid1.Rows[therow]["角色"]=c1FlexGrid1.Rows[nextrow]["角色"];
 				c1FlexGrid1.Rows[therow]["需要全部通过"]=c1FlexGrid1.Rows[nextrow]["需要全部通过"];
 				c1FlexGrid1.Rows[therow]["角色ID"]=c1FlexGrid1.Rows[nextrow]["角色ID"];
@@ -493,9 +493,9 @@ namespace BXD
 			{
 				
 				//做数据交换
-				string tempRole=c1FlexGrid1.Rows[therow]["角色"].ToString();
+				string tempRole=Data.ParseToString(c1FlexGrid1.Rows[therow]["角色"]);
 				bool tempValue=(bool)c1FlexGrid1.Rows[therow]["需要全部通过"];
-				string tempRoleId=c1FlexGrid1.Rows[therow]["角色ID"].ToString();
+				string tempRoleId=Data.ParseToString(c1FlexGrid1.Rows[therow]["角色ID"]);
 				c1FlexGrid1.Rows[therow]["角色"]=c1FlexGrid1.Rows[nextrow]["角色"];
 				c1FlexGrid1.Rows[therow]["需要全部通过"]=c1FlexGrid1.Rows[nextrow]["需要全部通过"];
 				c1FlexGrid1.Rows[therow]["角色ID"]=c1FlexGrid1.Rows[nextrow]["角色ID"];
@@ -546,6 +546,8 @@ namespace BXD
 			string sql="";
 			//插入sql语句集合
 			ArrayList sqlStrArray=new ArrayList();
+			//步骤（参数 @p0、@p1 …）
+			ArrayList steps=new ArrayList();
 			//部门ID
 			string strDeptId=cmbuseDept.SelectedValue.ToString();
 			//流程类型
@@ -577,8 +579,8 @@ namespace BXD
 				else
 				{
 					//添加
-					//当前ID
-					tempID="ident_current('oo_Flow')";
+					//当前ID：本部门、本类别的流程只有一个
+					tempID="(select max(sysFlowID) from oo_Flow where cDept='"+strDeptId.Replace("'","''")+"' and sysTypeID="+strTypeID+")";
 					sql="insert into oo_Flow (sysTypeID,cTypeName,Company,cDept,CreateTime) values ('"+cmbType.SelectedValue+"','"+txtTypeName.Text.Trim().Replace("'","''")+"','"+cmbCompName.Text.Trim().Replace("'","''")+"','"+strDeptId.Replace("'","''")+"',getdate()) ";
 					sqlStrArray.Add(sql);
 					
@@ -587,9 +589,9 @@ namespace BXD
 				for(int i=1;i<c1FlexGrid1.Rows.Count;i++)
 				{
 					//角色
-					string role=c1FlexGrid1.Rows[i]["角色"].ToString();
+					string role=Data.ParseToString(c1FlexGrid1.Rows[i]["角色"]);
 					//角色ID
-					string salary=c1FlexGrid1.Rows[i]["角色ID"].ToString();
+					string salary=Data.ParseToString(c1FlexGrid1.Rows[i]["角色ID"]);
 					//需要全部通过
 					string[] roles=role.Split(',');
 					string[] salarys=salary.Split(',');
@@ -609,8 +611,9 @@ namespace BXD
 					}
 					for(int j=0;j<roles.Length;j++)
 					{
-						sql="insert into oo_step (sysFlowID,iStep,iRoleID,cRoleName,bAllFinish,cMemo) values ("+tempID+","+c1FlexGrid1.Rows[i]["步骤"].ToString().Trim()+",'"+salarys[j].Replace("'","''")+"','"+roles[j].Replace("'","''")+"','"+allRole+"','"+txtRemark.Text.Trim().Replace("'","''")+"') ";
+						sql="insert into oo_step (sysFlowID,iStep,iRoleID,cRoleName,bAllFinish,cMemo) values ("+tempID+",@p"+steps.Count+",'"+salarys[j].Replace("'","''")+"','"+roles[j].Replace("'","''")+"','"+allRole+"','"+txtRemark.Text.Trim().Replace("'","''")+"') ";
 						sqlStrArray.Add(sql);
+						steps.Add(c1FlexGrid1.Rows[i]["步骤"].ToString().Trim());
 					}
 
 				}
@@ -618,12 +621,12 @@ namespace BXD
 				//提交
 				try
 				{
-					Data.ExecuteNoneQueryMulti(sqlStrArray);
+					Data.ExecuteNoneQueryMulti(sqlStrArray,steps.ToArray());
 					//增加插入到同步数据库
 					if(strID!=string.Empty)insertSync(strID,"update");
 					else
 					{
-						strID=Data.GetOneResult("select ident_current('oo_Flow')");
+						strID=Data.GetOneResult("select max(sysFlowID) from oo_Flow where cDept=@p0 and sysTypeID=@p1",strDeptId,strTypeID);
 						insertSync(strID,"insert");
 					}
 				}
@@ -784,12 +787,9 @@ namespace BXD
 			try
 			{
 				ff=new Sync(PrintData.ServiceIP);
-			}catch{}
-			//进行同步操作
-			ff.Timeout=600000000;
-			ff.Credentials=CredentialCache.DefaultCredentials;
-			try
-			{
+				//进行同步操作
+				ff.Timeout=600000000;
+				ff.Credentials=CredentialCache.DefaultCredentials;
 				string userName=PrintData.ServiveUser;
 				string pwd=PrintData.ServivePwd;
 				DataSet ds=new DataSet();

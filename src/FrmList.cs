@@ -344,6 +344,7 @@ namespace BXD
 		{
 			FrmEdit frmEdit = new FrmEdit();
 			frmEdit.ShowDialog();
+			frmEdit.Dispose();
 			showdata();
 		}
 
@@ -373,6 +374,7 @@ namespace BXD
             // hidden ID column selects an existing one.
             frmEdit.BillID = c1FlexGrid1.Rows[irow]["ID"].ToString();
 			frmEdit.ShowDialog();
+			frmEdit.Dispose();
 			showdata();
 		}
 
@@ -562,15 +564,15 @@ namespace BXD
 
 			// Builds the claim list for the signed-in person only (BXA13). The leading 选择 column
 			// is a false bit so every row starts unticked in the grid. A NULL BXA90 counts as not
-			// deleted. BXA06 is compared from the start value inclusive to the end value
-			// exclusive. Both picker values carry the time of day as well as the date.
+			// deleted. BXA06 is compared from the start date inclusive to the end value
+			// exclusive; the end picker's value carries the time of day as well as the date.
 			string strSql= "select cast(0 as bit) as 选择,BXA01 as ID,BXA02 as 流水号,(select cTYpeName from sb_FlowType where sysTYpeID=BXA03) " +
 				"as 类别,case BXA85 when 0  then '" + strNoticket + "'when 1 then '" + strAudited + "' " +
 				"when 2 then '" + strnotpay + "' when 3 then '" + strPay + "' when 4 then '" + strCirculate + "'" +
 				"when 5 then '" + strDispatch + "'when 9 then '" + strdisAgree + "' end as 当前状态," +
 				"convert(varchar(10),BXA06,20) as 报销日期,convert(varchar(10),BXA82,20) as 编辑时间,BXA08 as 申报金额,BXA09 as 批准金额,BXA10 as 已付金额,BXA11 as 审批意见," +
-				"BXA87 as 最后审批人,BXA14 as 报销人 from GDLBXA where ISNULL(BXA90,0)=0 and BXA23=2 and  BXA06>='" + dateTimePicker1.Value + "'" +//状态码为2为现金业务 
-				"and BXA06<'" + dateTimePicker2.Value + "' and BXA13='" + (strPersonCode ?? string.Empty).Replace("'", "''") + "'";   
+				"BXA87 as 最后审批人,BXA14 as 报销人 from GDLBXA where ISNULL(BXA90,0)=0 and BXA23=2 and  BXA06>=@p0 " +//状态码为2为现金业务 
+				"and BXA06<@p1 and BXA13='" + (strPersonCode ?? string.Empty).Replace("'", "''") + "'";   
 
 			
 			// Each ticked status box adds one OR term. A NULL BXA85 is read as 0, the
@@ -632,7 +634,7 @@ namespace BXD
 			if (Data.ParseToString(cmbType.SelectedValue).ToString() != "")
                 strSql += " and BXA03='" + Data.ParseToString(cmbType.SelectedValue).Replace("'", "''") + "'";
 
-			DataTable dt = Data.GetDataTable(strSql);
+			DataTable dt = Data.GetDataTable(strSql, dateTimePicker1.Value.Date, dateTimePicker2.Value);
 			c1FlexGrid1.DataSource=dt;
 
 			// Column names are reapplied after each rebind because setting DataSource rebuilds the

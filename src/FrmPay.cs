@@ -610,9 +610,9 @@ when 2 then '未付款' when 3 then '部分付款' when 4 then '已结清'when 5
             txtOrder.Text = dt.Rows[0]["流水号"].ToString();
             txtApply.Text = dt.Rows[0]["报销人"].ToString();
             // Setting SelectedValue raises cmbType_SelectedValueChanged, which fills txtRange from
-            // sb_FlowType.
+            // sb_FlowType; on a refresh with the same category it does not, so it is filled here.
             cmbType.SelectedValue = dt.Rows[0]["类别"];
-            txtRange.Text = "";
+            cmbType_SelectedValueChanged(cmbType, EventArgs.Empty);
             cmbBill.Text = dt.Rows[0]["币种"].ToString();
             txtTotal.Text = dt.Rows[0]["批准金额"].ToString();
             txtdate.Text = dt.Rows[0]["报销日期"].ToString();
@@ -769,21 +769,27 @@ when 2 then '未付款' when 3 then '部分付款' when 4 then '已结清'when 5
             // approved sets status 3 (partial payment); 500 or more sets status 4 (settled).
             if (Data.ParseToDecimal(txtTotal.Text) > d_paysum)
             {
-                // This header update matches the order on BXA02, while AllPay and the line updates
-                // match on BXA01 and BXB02.
-                commastr = "update GDLBXA set BXA10=" + d_paysum + ",BXA85=3 where BXA02='" + SqlText(strOrder) + "'";
+                // This header update matches the order on BXA01, as AllPay does.
+                commastr = "update GDLBXA set BXA10=" + d_paysum + ",BXA85=3 where BXA01='" + SqlText(strOrder) + "'";
                 sendcommands.Add(commastr);
             }
             else
             {
-                commastr = "update GDLBXA set BXA10=" + d_paysum + ",BXA85=4 where BXA02='" + SqlText(strOrder) + "'";
+                commastr = "update GDLBXA set BXA10=" + d_paysum + ",BXA85=4 where BXA01='" + SqlText(strOrder) + "'";
                 sendcommands.Add(commastr);
             }
             if (sendcommands.Count > 0)
             {
                 try
                 {
-                    Data.ExecuteNoneQueryMulti(sendcommands);
+                    if (!Data.ExecuteNoneQueryMulti(sendcommands))
+                    {
+                        string failMsg = GetMessage("msg_payFail");
+                        if (failMsg == "Not Found" || failMsg == "")
+                            failMsg = "付款失败!";
+                        MessageBox.Show(failMsg);
+                        return;
+                    }
                 }
                 catch (Exception ec)
                 {
@@ -828,16 +834,11 @@ when 2 then '未付款' when 3 then '部分付款' when 4 then '已结清'when 5
             BXD.localhost.Sync Sync = null;
             try
             {
+                // A bad service address fails here and the catch below shows why.
                 Sync = new Sync(PrintData.ServiceIP);
-            }
-            catch
-            {
-            }
-            // Timeout is in milliseconds, so 600000000 is roughly 6.9 days.
-            Sync.Timeout = 600000000;
-            Sync.Credentials = CredentialCache.DefaultCredentials;
-            try
-            {
+                // Timeout is in milliseconds, so 600000000 is roughly 6.9 days.
+                Sync.Timeout = 600000000;
+                Sync.Credentials = CredentialCache.DefaultCredentials;
                 string hs = PrintData.ServiveUser;
                 string mw = PrintData.ServivePwd;
                 string zh = "select BXA19 from GDLBXA where BXA01='" + SqlText(sysTypeID) + "'";

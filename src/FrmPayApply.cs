@@ -503,10 +503,10 @@ namespace BXD
 
 				strSql.Add(sSql);
 				
-				// The detail row points at its header through ident_current, so it has to run in
+				// The detail row points at its header through @@identity, so it has to run in
 				// the same batch right after the header insert.
 				sSql = "insert into GDlBXB(BXB02,BXB03,BXB06,BXB07,BXB08,BXB12,BXB80,BXB81,BXB82,BXB86,BXB90) values "+
-					"(ident_current('GDLBXA'),1"+
+					"(@@identity,1"+
 					",'"+SqlText(txtBankCode.Text.Trim())+"'"+
 					",'人民币'"+
 					",'"+SqlText(txtMoney.Text.Trim())+"'"+
@@ -520,11 +520,19 @@ namespace BXD
 				strSql.Add(sSql);
 				if(strSql.Count>0)
 				{
-					Data.ExecuteNoneQueryMulti(strSql);
+					// A serial that another user took at the same time is refused (BXA02 is unique).
+					if(!Data.ExecuteNoneQueryMulti(strSql))
+					{
+						string fail = GetMessage("msg_saveFail");
+						if(fail=="Not Found" || fail == "")
+							fail = "保存失败";
+						MessageBox.Show(fail);
+						return;
+					}
 
 					// PayID is set here, and from now on Save updates this record instead of
 					// inserting a new one.
-					PayID = Data.GetOneResult("select ident_current('GDLBXA')");
+					PayID = Data.GetOneResult("select [BXA01] from [GDLBXA] where [BXA02]=@p0", Data.ParseToDecimal(txtOrder.Text));
 				}
 			}
 			else
@@ -572,6 +580,7 @@ namespace BXD
 			objt.OrderID = PayID;
 			objt.OrderType = "3";
 			System.Windows.Forms.DialogResult dr = objt.ShowDialog();
+			objt.Dispose();
 			if(dr!=System.Windows.Forms.DialogResult.Yes)
 				return;
 
@@ -667,19 +676,13 @@ namespace BXD
 		private void insertSync(string sysTypeID)
 		{
 			BXD.localhost.Sync obj = null;
+
 			try
 			{
+				// A bad service address fails here and the catch below shows why.
 				obj = new BXD.localhost.Sync(PrintData.ServiceIP);
-			}
-			catch
-			{
-
-			}
-			obj.Timeout = 600000000;
-			obj.Credentials = System.Net.CredentialCache.DefaultCredentials;
-
-			try
-			{
+				obj.Timeout = 600000000;
+				obj.Credentials = System.Net.CredentialCache.DefaultCredentials;
 				string UserName="";
 				string PassWord="";
 				string sSql;

@@ -403,7 +403,7 @@ namespace BXD
             string strWhere = string.Empty;
             // The base query keeps only rows not soft-deleted (BXA90 null or 0), belonging to the
             // current person (BXA13), with BXA23 = 3. The date range includes the start value and
-            // excludes the end value.
+            // excludes the end value (the start picker's date, the end picker's date and time).
             string strsql = "select cast(0 as bit) as 选择,BXA01 as ID,BXA02 as 流水号,"
                 + "case BXA85 when 0  then '未提交'when 1 then '已提交' "
                     + "when 2 then '未付款' when 3 then '部分付款' "
@@ -415,9 +415,9 @@ namespace BXD
                       + "BXA08 as 申报金额,BXA09 as 批准金额,"
                       + "BXA10 as 已付金额,"
                       + "BXA11 as 审批意见,BXA87 as 最后审批人,BXA14 as 报销人 "
-                      + " from GDLBXA where ISNULL(BXA90,0)=0 and BXA06>='"
-                      + dateTimePicker1.Value + "' and BXA06<'"
-                      + dateTimePicker2.Value + "' and BXA13='"
+                      + " from GDLBXA where ISNULL(BXA90,0)=0 and BXA06>=@p0"
+                      + " and BXA06<@p1"
+                      + " and BXA13='"
                       + (strPersonCode ?? "").Replace("'", "''") + "' and BXA23 =3";
             if (chkNoTijiao.Checked)
             {
@@ -506,7 +506,7 @@ namespace BXD
                 strsql = strsql + " and BXA03='"
                     + Convert.ToString(cmbType.SelectedValue).Replace("'", "''") + "'";
             }
-            System.Data.DataTable DT = Data.GetDataTable(strsql);
+            System.Data.DataTable DT = Data.GetDataTable(strsql, dateTimePicker1.Value.Date, dateTimePicker2.Value);
             this.c1FlexGrid1.DataSource = DT;
             // Column names are reset before the ID column is looked up by name and hidden.
             base.ResetColumnNames(ref c1FlexGrid1);
@@ -518,7 +518,7 @@ namespace BXD
                 if (c1FlexGrid1.Cols[i].Name == "选择")
                 {
                     c1FlexGrid1.Cols[i].AllowEditing = true;
-                    c1FlexGrid1.Cols[i].Style.BackColor = Color.White;
+                    c1FlexGrid1.Cols[i].StyleNew.BackColor = Color.White;
                 }
                 else
                 {
@@ -537,6 +537,7 @@ namespace BXD
         {
             FrmPayApply f = new FrmPayApply();
             f.ShowDialog();
+            f.Dispose();
             // The list is requeried after the dialog closes, so it picks up any saves made there.
             showdata();
         }
@@ -667,6 +668,7 @@ namespace BXD
             // create a new one.
             f.PayID = c1FlexGrid1.Rows[rowSelect]["ID"].ToString();
             f.ShowDialog();
+            f.Dispose();
             showdata();
         }
 

@@ -297,6 +297,7 @@ namespace BXD
                 frm.strOrder = c1FlexGrid1.Rows[intRow]["ID"].ToString();
                 frm.OrderType = c1FlexGrid1.Rows[intRow]["BXA23"].ToString();
                 frm.ShowDialog();
+                frm.Dispose();
                 // Reloads the list after the dialog closes, because a partial payment can change
                 // the record's status and amounts.
                 showdata();
@@ -381,9 +382,9 @@ namespace BXD
             if (msgFK == "Not Found" || msgFK == "")
                 msgFK = "付款单";
             string where = string.Empty;
-            // The date filter is half-open: BXA06 must be at or after the start picker's value and
-            // strictly before the end picker's value. Both picker values include the time of day.
-            string sql = "select cast(0 as bit) as 选择,BXA01 as ID,BXA02 as 流水号,(select cTypeName from sb_FlowType where sysTypeID=BXA03) as 类别,case [BXA23] when 2 then '"+msgBXD+"' when 3 then '"+msgFK+"' end  as [单据类别],[BXA23],case BXA85 when 0  then '"+noSubmit+"'when 1 then '"+Audit+"' when 2 then '"+notPay+"' when 3 then '"+partPay+"' when 4 then '"+payOff+"'when 5 then '"+bill+"'when 9 then '"+notAgree+"' end as 当前状态,BXA06 as 报销日期,isnull(BXA08,0) as 申报金额,isnull(BXA09,0) as 批准金额,isnull(BXA10,0) as 已付金额,isnull(BXA09,0)-isnull(BXA10,0) as 未付金额,BXA11 as 审批意见,BXA87 as 最后审批人,BXA14 as 报销人 from GDLBXA where ISNULL(BXA90,0)=0 and BXA18='" + SqlText(cmbCompName.Text) + "' and BXA06 >='" + dateTimePicker1.Value + "' and BXA06 <'" + dateTimePicker2.Value + "'";
+            // The date filter is half-open: BXA06 must be on or after the start picker's date and
+            // strictly before the end picker's value, which includes the time of day.
+            string sql = "select cast(0 as bit) as 选择,BXA01 as ID,BXA02 as 流水号,(select cTypeName from sb_FlowType where sysTypeID=BXA03) as 类别,case [BXA23] when 2 then '"+msgBXD+"' when 3 then '"+msgFK+"' end  as [单据类别],[BXA23],case BXA85 when 0  then '"+noSubmit+"'when 1 then '"+Audit+"' when 2 then '"+notPay+"' when 3 then '"+partPay+"' when 4 then '"+payOff+"'when 5 then '"+bill+"'when 9 then '"+notAgree+"' end as 当前状态,BXA06 as 报销日期,isnull(BXA08,0) as 申报金额,isnull(BXA09,0) as 批准金额,isnull(BXA10,0) as 已付金额,isnull(BXA09,0)-isnull(BXA10,0) as 未付金额,BXA11 as 审批意见,BXA87 as 最后审批人,BXA14 as 报销人 from GDLBXA where ISNULL(BXA90,0)=0 and BXA18='" + SqlText(cmbCompName.Text) + "' and BXA06 >=@p0 and BXA06 <@p1";
             // The blank first entry added in initForm has an empty value. Choosing it applies no
             // category filter.
             if (cmbType.SelectedValue != null && cmbType.SelectedValue.ToString() != "")
@@ -421,7 +422,7 @@ namespace BXD
             {
                 sql = sql + " and (" + where + ")";
             }          
-            System.Data.DataTable table = BXD.Data.GetDataTable(sql);
+            System.Data.DataTable table = BXD.Data.GetDataTable(sql, dateTimePicker1.Value.Date, dateTimePicker2.Value);
             c1FlexGrid1.DataSource = table;
             // The columns must keep the names ID and BXA23 after renaming. They are hidden here
             // and read by name on double-click and in pay().
@@ -527,16 +528,11 @@ namespace BXD
             localhost.Sync ws = null;
             try
             {
+                // A bad service address fails here and the catch below shows why.
                 ws = new BXD.localhost.Sync(PrintData.ServiceIP);
-            }
-            catch
-            {
-            }
-            // Timeout is in milliseconds.
-            ws.Timeout = 600000000;
-            ws.Credentials = CredentialCache.DefaultCredentials;
-            try
-            {
+                // Timeout is in milliseconds.
+                ws.Timeout = 600000000;
+                ws.Credentials = CredentialCache.DefaultCredentials;
                 string username = PrintData.ServiveUser;
                 string pwd = PrintData.ServivePwd;
                 string zhiBanID = "select BXA19 from GDLBXA where BXA01=" + sysTypeID;

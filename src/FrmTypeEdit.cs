@@ -409,15 +409,16 @@ namespace BXD
 
 			try
 			{
-				Data.ExecuteNoneQuery(strReturn);
+				// The identity is read in the same session as the insert (unused after an update).
+				string newID=Data.ExecuteMultiResult(new System.Collections.ArrayList(new string[]{strReturn,"select @@identity"}));
 				// The local write has already happened at this point. A failed sync returns false
 				// with the local row left in place.
 				if(TypeID==string.Empty)
 				{
-					// The new row's identity is read back straight after the insert and passed to
-					// the sync. TypeID keeps it even if the sync fails, so the next save becomes
-					// an update rather than a second insert.
-					TypeID=Data.GetOneResult("select ident_current('sb_FlowType')");
+					// The new row's identity, read with the insert, is passed to the sync. TypeID
+					// keeps it even if the sync fails, so the next save becomes an update rather
+					// than a second insert.
+					TypeID=newID;
 					//同步插入到服务器
 					if(!insertSync(TypeID,"insert")) return false;
 				}
@@ -456,19 +457,15 @@ namespace BXD
 		private bool insertSync(string sysTypeID,string operation)
 		{
 			localhost.Sync objWeb=null;
+			//异常处理，防止IP地址错误或者不能访问服务器：由下面的 catch 显示
 			try
 			{
 				//同步服务器
 				string strIPserver=PrintData.ServiceIP;
 				objWeb=new localhost.Sync(strIPserver);
-			}
-				//异常处理，防止IP地址错误或者不能访问服务器
-			catch{}
-			//sync object
-			objWeb.Timeout = 600000000;
-			objWeb.Credentials = System.Net.CredentialCache.DefaultCredentials;
-			try
-			{
+				//sync object
+				objWeb.Timeout = 600000000;
+				objWeb.Credentials = System.Net.CredentialCache.DefaultCredentials;
 				string strUserName=PrintData.ServiveUser;
 				string strUserPwd=PrintData.ServivePwd;
 
