@@ -46,9 +46,9 @@ namespace BXD
         /// <returns></returns>
 		public bool SaveBXDPrintTime(Decimal OrderID)
 		{
-			// The count only goes up on rows whose BXA90 is exactly 0. A NULL BXA90, which
-			// GetBXDData accepts through isnull, is never counted.
-			string strSQL="UPDATE [GDLBXA] set [BXA21]=isnull([BXA21],0)+1 where [BXA90]=0 and [BXA01]="+OrderID;
+			// The count goes up on rows that are not deleted; a NULL BXA90 counts as 0, as in
+			// GetBXDData.
+			string strSQL="UPDATE [GDLBXA] set [BXA21]=isnull([BXA21],0)+1 where isnull([BXA90],0)=0 and [BXA01]="+OrderID;
 			return Data.ExecuteNoneQuery(strSQL);	
 		}
 		#endregion
@@ -85,16 +85,15 @@ namespace BXD
             #region 公司名称
            
                 string strCorpValue = "select [cDeptName] from [dbZhiBan].dbo.[sb_Department] where [cDeptCode]='001'";
-                // If the lookup throws, strCorpValue still holds the SQL text and that text
-                // becomes the company name. The missing-table case is the one the catch is written
-                // for.
+                // If the lookup throws, the company name is left empty. The missing-table case is
+                // the one the catch is written for.
                 try
                 {
                     strCorpValue = Data.GetOneResult(strCorpValue);
                 }
                 catch//不存在 系统参数表
                 {
-
+                    strCorpValue = "";
                 }
                 cCompName = strCorpValue.Trim();
             #endregion
@@ -175,7 +174,7 @@ namespace BXD
                     Header = Header + "<textarea x='" + this.xPosition.ToString() + "' y='" + this.yPosition.ToString() + "' width='640' height='30' align='center' valign='top' fontname='宋体' fontsize='12' fontcolor='Black' b='true' i='false' u='false' bgcolor='White'>" + this.cCompName + "</textarea>";
                     this.yPosition += this.rowHeight;
                     //明细文件头
-                    string strTitle = Program.GetMessage("msg_PayMode_Bill", "BXD");
+                    string strTitle = Program.GetMessage("msg_Common_PrintData_BXDTitle", "BXD");
                     if (strTitle == "Not Found" || strTitle == "") strTitle = "费用报销单";
                     Header = Header + "<textarea x='" + this.xPosition.ToString() + "' y='" + this.yPosition.ToString() + "' width='640' height='30' align='center' valign='top' fontname='宋体' fontsize='16' fontcolor='Black' b='true' i='false' u='false' bgcolor='White'>" + strTitle + "</textarea>";
                     // j stays 0, so this resets to yStart. The two empty text elements that follow
@@ -257,28 +256,29 @@ namespace BXD
                                 Image img = System.Drawing.Image.FromStream(ms);
                                 imgWidth = img.Width;
                                 imgHeight = img.Height;
+                                img.Dispose();
                                 Base64Digit = System.Convert.ToBase64String(bytDigit, 0, bytDigit.Length);
                                 ms.Close();
                                 ext = "jpg";
+                                // The signature is scaled to a fixed 90-unit height, keeping its
+                                // aspect ratio. For example, 300×120 becomes 225×90. Integer division
+                                // truncates.
+                                imgWidth = imgWidth * iDigitHeight / imgHeight;
+                                imgHeight = iDigitHeight;
+                                // The image y is yStart-10, the company title line, not the current
+                                // row, so a tall signature sits in the top-right area.
+                                Header = Header + "<image x='" + this.xPosition.ToString() + "' y='" + (this.yStart - 10).ToString() + "' width='" + imgWidth.ToString() + "' height='" + imgHeight.ToString() + "' ext='" + ext + "'>" + Base64Digit + "</image>";
                             }
                             catch (Exception ex)
                             {
-                                // If FromStream throws, ms is already open and is closed here. The
-                                // code then falls through with imgHeight still 0.
+                                // If FromStream throws, ms is already open and is closed here, and
+                                // no signature is drawn.
                                 ms.Close();
                                 //电子签名图像出错
                                 strTitle = Program.GetMessage("msg_Common_PrintData_DigitErroe", "BXD");
                                 if (strTitle == "Not Found" || strTitle == "") strTitle = "电子签名图像出错";
                                 MessageBox.Show(strTitle + ex.Message);
                             }
-                            // The signature is scaled to a fixed 90-unit height, keeping its
-                            // aspect ratio. For example, 300×120 becomes 225×90. Integer division
-                            // truncates.
-                            imgWidth = imgWidth * iDigitHeight / imgHeight;
-                            imgHeight = iDigitHeight;
-                            // The image y is yStart-10, the company title line, not the current
-                            // row, so a tall signature sits in the top-right area.
-                            Header = Header + "<image x='" + this.xPosition.ToString() + "' y='" + (this.yStart - 10).ToString() + "' width='" + imgWidth.ToString() + "' height='" + imgHeight.ToString() + "' ext='" + ext + "'>" + Base64Digit + "</image>";
                         }
                         
                         PerDt.Rows.Remove(FinalRow); 
@@ -366,9 +366,9 @@ namespace BXD
                     FootRow = FootRow + "</table>";
 
                     this.xPosition = this.xStart;
-                    // The footer line is fixed at row RowNum-1 below yStart plus 5, so with 6 or
-                    // more detail rows the table can reach or overlap it.
-                    this.yPosition = this.yStart + (RowNum - 1) * this.rowHeight + 5;
+                    // The footer line is at row RowNum-1 below yStart plus 5, moved down by each
+                    // detail row beyond the RowNum-6 that the table is padded to.
+                    this.yPosition = this.yStart + (RowNum - 1 + Math.Max(0, k - (RowNum - 6))) * this.rowHeight + 5;
                     //单尾
                     strTitle = Program.GetMessage("msg_Common_PrintData_Billor", "BXD");
                     if (strTitle == "Not Found" || strTitle == "") strTitle = "会计:      出纳:      报销人:";
@@ -435,9 +435,13 @@ namespace BXD
                                     Image img = System.Drawing.Image.FromStream(ms);
                                     imgWidth = img.Width;
                                     imgHeight = img.Height;
+                                    img.Dispose();
                                     Base64Digit = System.Convert.ToBase64String(bytDigit, 0, bytDigit.Length);
                                     ms.Close();
                                     ext = "jpg";
+                                    imgWidth = imgWidth * iDigitHeight / imgHeight;
+                                    imgHeight = iDigitHeight;
+                                    FootRow2 = FootRow2 + "<image ext='" + ext + "' x='" + this.xPosition.ToString() + "' y='" + this.yPosition.ToString() + "' width='" + imgWidth.ToString() + "' height='" + imgHeight.ToString() + "'>" + Base64Digit + "</image>";
                                 }
                                 catch (Exception ex)
                                 {
@@ -447,9 +451,6 @@ namespace BXD
                                     if (strTitle == "Not Found" || strTitle == "") strTitle = "电子签名图像出错。";
                                     MessageBox.Show(strTitle + ex.Message);
                                 }
-                                imgWidth = imgWidth * iDigitHeight / imgHeight;
-                                imgHeight = iDigitHeight;
-                                FootRow2 = FootRow2 + "<image ext='" + ext + "' x='" + this.xPosition.ToString() + "' y='" + this.yPosition.ToString() + "' width='" + imgWidth.ToString() + "' height='" + imgHeight.ToString() + "'>" + Base64Digit + "</image>";
                             }
                             Perlist.Add(sysPerID);
                             this.xPosition +=  imgWidth;
@@ -491,7 +492,7 @@ namespace BXD
 			//主表数据读取查询
             string strMainSql = "SELECT convert(varchar(10),BXA82,20) [dFK],BXA18 [cCompName],[BXA81] [cPersonCode],[BXA08] [iApplyMoney],[BXA22] [cPayMode] from [GDLBXA] where isnull([BXA90],0)=0 and [BXA01]=" + OrderID;
             //字表数据读取查询
-			string strBodySql="select * from GDLBXB where [BXB90]=0 and [BXB02]=" + OrderID;
+			string strBodySql="select * from GDLBXB where isnull([BXB90],0)=0 and [BXB02]=" + OrderID;
             DataTable hDt = Data.GetDataTable(strMainSql);
             DataTable bDt = Data.GetDataTable(strBodySql); 
             // A payment request needs both its header and at least one detail row, or the caller
@@ -510,7 +511,7 @@ namespace BXD
             }
             catch//不存在 系统参数表
             {
-
+                strCorpName = "";
             }
             cCompName = strCorpName.Trim();
             #endregion
@@ -678,9 +679,13 @@ namespace BXD
                         Image img = System.Drawing.Image.FromStream(ms);
                         imgWidth = img.Width;
                         imgHeight = img.Height;
+                        img.Dispose();
                         Base64Digit = System.Convert.ToBase64String(bytDigit, 0, bytDigit.Length);
                         ms.Close();
                         ext = "jpg";
+                        imgWidth = imgWidth * iDigitHeight / imgHeight;
+                        imgHeight = iDigitHeight;
+                        Header = Header + "<image x='" + this.xPosition.ToString() + "' y='" + (this.yStart - 10).ToString() + "' width='" + imgWidth.ToString() + "' height='" + imgHeight.ToString() + "' ext='" + ext + "'>" + Base64Digit + "</image>";
                     }
                     catch (Exception ex)
                     {
@@ -690,9 +695,6 @@ namespace BXD
                         if (strTitle == "Not Found" || strTitle == "") strTitle = "电子签名图像出错。";
                         MessageBox.Show(strTitle + ex.Message);
                     }
-                    imgWidth = imgWidth * iDigitHeight / imgHeight;
-                    imgHeight = iDigitHeight;
-                    Header = Header + "<image x='" + this.xPosition.ToString() + "' y='" + (this.yStart - 10).ToString() + "' width='" + imgWidth.ToString() + "' height='" + imgHeight.ToString() + "' ext='" + ext + "'>" + Base64Digit + "</image>";
                 }
 
                 PerDt.Rows.Remove(FinalRow);
@@ -808,9 +810,13 @@ namespace BXD
                             Image img = System.Drawing.Image.FromStream(ms);
                             imgWidth = img.Width;
                             imgHeight = img.Height;
+                            img.Dispose();
                             Base64Digit = System.Convert.ToBase64String(bytDigit, 0, bytDigit.Length);
                             ms.Close();
                             ext = "jpg";
+                            imgWidth = imgWidth * iDigitHeight / imgHeight;
+                            imgHeight = iDigitHeight;
+                            FootRow2 = FootRow2 + "<image ext='" + ext + "' x='" + this.xPosition.ToString() + "' y='" + (this.yPosition).ToString() + "' width='" + imgWidth.ToString() + "' height='" + imgHeight.ToString() + "'>" + Base64Digit + "</image>";
                         }
                         catch (Exception ex)
                         {
@@ -820,9 +826,6 @@ namespace BXD
                             if (strTitle == "Not Found" || strTitle == "") strTitle = "电子签名图像出错。";
                             MessageBox.Show(strTitle + ex.Message);
                         }
-                        imgWidth = imgWidth * iDigitHeight / imgHeight;
-                        imgHeight = iDigitHeight;
-                        FootRow2 = FootRow2 + "<image ext='" + ext + "' x='" + this.xPosition.ToString() + "' y='" + (this.yPosition).ToString() + "' width='" + imgWidth.ToString() + "' height='" + imgHeight.ToString() + "'>" + Base64Digit + "</image>";
                     }
                     Perlist.Add(sysPerID);
                     this.xPosition += imgWidth;
@@ -928,9 +931,8 @@ namespace BXD
                         temp = str.Substring(0, dotPosition)+digit.Substring(0,2);//dotPosition 是小数点索引
                         // int.Parse limits this carry path to about 21,474,836.47; a larger amount
                         // with three or more decimals throws OverflowException. Integer parts
-                        // below 1 also lose their leading zero ("0"+"99" → 99 → 100 → "1.00"
-                        // works, but "0"+"05" → 6 → "6" gives a Substring length of -1 here).
-                        temp = (int.Parse(temp) + 1).ToString();
+                        // below 1 get their leading zero back ("0"+"05" → 6 → "006" → "0.06").
+                        temp = (int.Parse(temp) + 1).ToString().PadLeft(3, '0');
                         numAllLength = temp.Length;
                         str = temp.Substring(0, numAllLength-2) + "." + temp.Substring(numAllLength - 2, 2);
                         return firstHead + str;

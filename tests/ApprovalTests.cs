@@ -149,6 +149,44 @@ namespace BXD.Tests
 		}
 
 		[Fact]
+		public void A_bad_service_address_fails_only_the_sync_in_the_list_and_the_detail()
+		{
+			string[] more = { Db.Order(2, 5m), Db.Order(2, 6m), Db.Order(2, 7m) };
+			foreach (string id in more)
+				Db.Submit(id);
+			Data.ExecuteNoneQuery("update GDLBXA set BXA20=0");
+			Data.ExecuteNoneQuery("update 参数表 set 参数='abc' where 参数名称='1001'");
+			using (var dialogs = new Dialogs())
+			{
+				FrmAuditList list = FrmAuditList.DefInstance;
+				list.Show();
+				var g = Ui.Get<MyC1FlexGrid>(list, "C1FlexGrid1");
+				foreach (string id in new[] { first, second, more[0] })
+				{
+					int row = Enumerable.Range(1, g.Rows.Count - 1).Single(i => g.Rows[i]["流水号"].ToString() == Db.Serial(id));
+					g.Rows[row]["选择"] = id != more[0];
+				}
+				Password(dialogs, "123");
+				Ui.Click(list, "btnPass");
+				for (int i = 1; i < g.Rows.Count; i++)
+					g.Rows[i]["选择"] = g.Rows[i]["流水号"].ToString() == Db.Serial(more[0]);
+				Password(dialogs, "123");
+				Ui.Click(list, "btnNotPass");
+				list.Close();
+
+				ApproveInDetail(dialogs, more[1], 1, "6");
+				FrmAuditingBXD detail = FrmAuditingBXD.DefInstance;
+				detail.txtNum.Text = Db.Serial(more[2]);
+				detail.Show();
+				Password(dialogs, "123");
+				detail.btnNotPass.PerformClick();
+				detail.Close();
+				Assert.Equal(Enumerable.Repeat("同步没有成功，请重新操作！", 5), dialogs.Messages);
+			}
+			Assert.Equal(new[] { "2 100.00 0", "2 20.00 0", "9 0.00 0", "2 6.00 0", "9 0.00 0" }, new[] { first, second, more[0], more[1], more[2] }.Select(Status));
+		}
+
+		[Fact]
 		public void The_detail_is_read_only_when_it_is_not_the_users_turn()
 		{
 			Program.SignIn("wangwu");

@@ -162,6 +162,8 @@ namespace BXD.Tests
 			string open = Db.Order(2, 10m), submitted = Db.Order(2, 20m);
 			Db.Order(3, 30m);
 			Data.GetOneResult("HD_sp_SubmitBXD @p_ID=" + submitted);
+			// the start picker's date (a month back) counts whatever the time of day
+			Data.ExecuteNoneQuery("update GDLBXA set BXA06=date_sub(curdate(),interval 1 month) where BXA01=" + open);
 			using (var dialogs = new Dialogs())
 			{
 				FrmList list = FrmList.DefInstance;
@@ -181,7 +183,8 @@ namespace BXD.Tests
 				Ui.Get<ComboBox>(list, "cmbType").SelectedIndex = 0;
 				Ui.Get<DateTimePicker>(list, "dateTimePicker2").Value = DateTime.Now.AddDays(-1);
 				Ui.Click(list, "btnQuery");
-				Assert.Equal(1, g.Rows.Count);
+				Assert.Equal(2, g.Rows.Count);
+				Assert.Equal(open, g.Rows[1]["ID"].ToString());
 				Ui.Get<DateTimePicker>(list, "dateTimePicker2").Value = DateTime.Now.AddMinutes(1);
 				Ui.Click(list, "btnQuery");
 

@@ -99,6 +99,7 @@ namespace BXD.Tests
 		public void Ticked_orders_are_paid_in_full_and_one_order_from_its_own_screen()
 		{
 			string a = Approved(50m), b = Approved(30m, 20m);
+			Data.ExecuteNoneQuery("update GDLBXA set BXA06=date_sub(curdate(),interval 1 month) where BXA01=" + a);
 			Program.SignIn("wangwu");
 			using (var dialogs = new Dialogs())
 			{

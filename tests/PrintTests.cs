@@ -107,6 +107,68 @@ namespace BXD.Tests
 		}
 
 		[Fact]
+		public void Seven_lines_push_the_footer_below_the_table()
+		{
+			string id = Db.Order(2, 1m, 2m, 3m, 4m, 5m, 6m, 7m);
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(new PrintData().GetBXDData(decimal.Parse(id)));
+			XmlElement table = (XmlElement)doc.SelectSingleNode("//table");
+			int bottom = int.Parse(table.GetAttribute("y")) + table.SelectNodes(".//tr").Cast<XmlElement>().Sum(tr => int.Parse(tr.GetAttribute("height")));
+			XmlElement footer = doc.SelectNodes("//text").Cast<XmlElement>().Single(e => e.InnerText.StartsWith("会计"));
+			Assert.True(int.Parse(footer.GetAttribute("y")) > bottom);
+		}
+
+		[Fact]
+		public void The_claim_title_is_its_own_message_not_the_cheque_pay_mode()
+		{
+			string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lang", "en-US.xml");
+			var cache = (IDictionary)typeof(ZhiBanCommon.Program).GetField("messages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, "<messages><message module=\"BXD\" key=\"msg_PayMode_Bill\">Cheque</message></messages>");
+			try
+			{
+				cache.Clear();
+				ZhiBanCommon.Program.SetCulture("en-US");
+				string xml = new PrintData().GetBXDData(decimal.Parse(Db.Order(2, 10m)));
+				Assert.Contains(">费用报销单</textarea>", xml);
+				Assert.DoesNotContain("Cheque", xml);
+			}
+			finally
+			{
+				ZhiBanCommon.Program.SetCulture("zh-CN");
+				File.Delete(file);
+				cache.Clear();
+			}
+		}
+
+		// an order of the kind whose one step lisi has finished
+		private static string ApprovedByLisi(string kind)
+		{
+			Db.Flow(kind, 0, 1000, "1");
+			string id = Db.Order(int.Parse(kind), 10m);
+			Data.GetOneResult("HD_sp_SubmitBXD @p_ID=" + id);
+			var al = new ArrayList();
+			al.Add("HD_sp_Flow_UpdateSubStatus @p_RoleIDs='1',@p_userNum='0002',@p_userName='李四',@p_num=" + Db.Serial(id));
+			Assert.True(Data.ExecuteNoneQueryMulti(al));
+			return id;
+		}
+
+		[Fact]
+		public void A_signature_that_is_no_image_is_reported_and_both_forms_still_print()
+		{
+			Data.ExecuteNoneQuery("update sb_User set imgDigit=@p0 where cUserName='lisi'", new byte[] { 1, 2, 3 });
+			string claim = ApprovedByLisi("2"), request = ApprovedByLisi("3");
+			using (var dialogs = new Dialogs())
+			{
+				Assert.DoesNotContain("<image", new PrintData().GetBXDData(decimal.Parse(claim)));
+				Assert.StartsWith("电子签名图像出错", dialogs.Last);
+				dialogs.Messages.Clear();
+				Assert.DoesNotContain("<image", new PrintData().GetFKDData(decimal.Parse(request)));
+				Assert.StartsWith("电子签名图像出错", dialogs.Last);
+			}
+		}
+
+		[Fact]
 		public void The_approvers_signature_is_drawn()
 		{
 			byte[] png;

@@ -137,5 +137,35 @@ namespace BXD.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void A_step_left_without_a_role_is_refused_and_moves_and_a_typed_step_is_saved()
+		{
+			Db.Flow("2", 0, 100, "1");
+			Data.ExecuteNoneQuery("delete from oo_Flow");
+			Data.ExecuteNoneQuery("delete from oo_Step");
+			using (var dialogs = new Dialogs())
+			using (FrmFlowEdit form = new FrmFlowEdit { TypeNumber = "2" })
+			{
+				form.Show();
+				var g = Ui.Get<MyC1FlexGrid>(form, "c1FlexGrid1");
+				Ui.Get<ComboBox>(form, "cmbuseDept").SelectedValue = "001001";
+				Ui.Get<ComboBox>(form, "cmbType").SelectedIndex = 0;
+				Ui.Click(form, "btnAdd");
+				Ui.Click(form, "btnAdd");
+				PickRoles(dialogs, "财务");
+				Ui.DoubleClick(g, 1);
+				// the added step 2 has never had a role picked
+				Ui.Click(form, "btnSaveExit");
+				Assert.Equal("审批步骤的角色不能为空", dialogs.Last);
+				Ui.Click(form, "btnaddone");
+				Assert.Equal("财务", g.Rows[2]["角色"]);
+				Ui.Click(form, "btnDel");
+				Ui.Edit(g, 1, "步骤", "1步");
+				Ui.Click(form, "btnSaveExit");
+				Assert.True(form.IsDisposed);
+			}
+			Assert.Equal("1 2", Data.GetOneResult("select concat(iStep,' ',iRoleID) from oo_Step"));
+		}
 	}
 }

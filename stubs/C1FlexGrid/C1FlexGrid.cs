@@ -80,13 +80,15 @@ namespace C1.Win.C1FlexGrid
 				grid.ApplyEditing();
 			}
 		}
+		private bool styled;
+		// null until the column has a style of its own, which StyleNew makes
 		public CellStyle Style
 		{
-			get { return new CellStyle(View); }
+			get { return styled ? new CellStyle(View) : null; }
 		}
 		public CellStyle StyleNew
 		{
-			get { return new CellStyle(View); }
+			get { styled = true; return new CellStyle(View); }
 		}
 	}
 
