@@ -181,12 +181,7 @@ namespace BXD.Tests
 				png = ms.ToArray();
 			}
 			Data.ExecuteNoneQuery("update sb_User set imgDigit=@p0 where cUserName='lisi'", png);
-			Db.Flow("2", 0, 1000, "1");
-			string id = Db.Order(2, 10m);
-			Data.GetOneResult("HD_sp_SubmitBXD @p_ID=" + id);
-			var al = new ArrayList();
-			al.Add("HD_sp_Flow_UpdateSubStatus @p_RoleIDs='1',@p_userNum='0002',@p_userName='李四',@p_num=" + Db.Serial(id));
-			Assert.True(Data.ExecuteNoneQueryMulti(al));
+			string id = ApprovedByLisi("2");
 			string xml;
 			using (var dialogs = new Dialogs())
 			{
