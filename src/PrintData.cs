@@ -911,10 +911,9 @@ namespace BXD
             if (num == 0)
                 return firstHead + "0.00";
 
-            // This works on decimal.ToString() text, so the result follows the stored scale and
-            // the current culture's decimal separator. Only "." is searched for, so a culture that
-            // uses a comma falls through to the ".00" suffix.
-            str = num.ToString();
+            // This works on the invariant decimal text, so the result follows the stored scale and
+            // always has "." as its separator, whatever the current culture.
+            str = num.ToString(System.Globalization.CultureInfo.InvariantCulture);
             numAllLength = str.Length;
             dotPosition = str.IndexOf(".", 0);
             if (dotPosition > 0)
