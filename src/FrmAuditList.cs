@@ -572,15 +572,15 @@ namespace BXD
 		private void btnPass_Click(object sender, System.EventArgs e)
 		{
 			InputBox frm = new InputBox();
-			System.Windows.Forms.DialogResult ret1 = frm.ShowDialog();
-			bool ret2 = frm.IsValid;
+			System.Windows.Forms.DialogResult dr = frm.ShowDialog();
+			bool blValid = frm.IsValid;
 			frm.Dispose();
 
 			// Cancelling the dialog does nothing; a wrong password only shows a message.
-			if(ret1 != System.Windows.Forms.DialogResult.Yes)
+			if(dr != System.Windows.Forms.DialogResult.Yes)
 				return;
 
-			if(!ret2)
+			if(!blValid)
 			{
 				string msg_Common_InputBox_Pwd  = base.GetMessage("msg_Common_InputBox_Pwd");
 				if(msg_Common_InputBox_Pwd == "Not Found" || msg_Common_InputBox_Pwd == "")
@@ -612,14 +612,14 @@ namespace BXD
 		private void btnNotPass_Click(object sender, System.EventArgs e)
 		{
 			InputBox frm = new InputBox();
-			System.Windows.Forms.DialogResult ret1 = frm.ShowDialog();
-			bool ret2 = frm.IsValid;
+			System.Windows.Forms.DialogResult dr = frm.ShowDialog();
+			bool blValid = frm.IsValid;
 			frm.Dispose();
 
-			if(ret1 != System.Windows.Forms.DialogResult.Yes)
+			if(dr != System.Windows.Forms.DialogResult.Yes)
 				return;
 
-			if(!ret2)
+			if(!blValid)
 			{
 				string msg_Common_InputBox_Pwd  = base.GetMessage("msg_Common_InputBox_Pwd");
 				if(msg_Common_InputBox_Pwd == "Not Found" || msg_Common_InputBox_Pwd == "")
@@ -649,9 +649,9 @@ namespace BXD
 		/// </summary>
 		private void pass(decimal num)
 		{
-			clsBXD ihr = new clsBXD();
+			clsBXD bxdobj = new clsBXD();
 			string userNum = ModCommonVariable.g_CurrentPersonID;
-			string userName = ihr.getPerName(userNum);
+			string userName = bxdobj.getPerName(userNum);
 
 			string roleIDs = ModCommonVariable.g_CurrentUserRoles_Using;
 			if(roleIDs.Trim() == "")
@@ -707,11 +707,11 @@ namespace BXD
 						string LoginUser = PrintData.ServiveUser;
 						string LoginPwd  = PrintData.ServivePwd;
 
-						string obj = ws.SyncBXDAuditing(cmbComp.Text,LoginUser ,LoginPwd,"update",ds);	
+						string rs = ws.SyncBXDAuditing(cmbComp.Text,LoginUser ,LoginPwd,"update",ds);	
 
 						// A reply of "0" means the sync failed. Any other reply marks the claim as
 						// synced locally and reports success.
-						if(obj != "0")
+						if(rs != "0")
 						{
 							Data.GetDataSet("HD_sp_Flow_SetSyncBXDAuditing @p_num = " + num);
 							string msg_operSucess  = base.GetMessage("msg_operSucess");
@@ -758,9 +758,9 @@ namespace BXD
 		/// </summary>
 		private void notPass(decimal num)
 		{
-			clsBXD ihr = new clsBXD();
+			clsBXD bxdobj = new clsBXD();
 			string userNum = ModCommonVariable.g_CurrentPersonID;
-			string userName = ihr.getPerName(userNum);
+			string userName = bxdobj.getPerName(userNum);
 
 			string roleIDs = ModCommonVariable.g_CurrentUserRoles_Using;
 			if(roleIDs.Trim() == "")
@@ -815,8 +815,8 @@ namespace BXD
 
 						string LoginUser = PrintData.ServiveUser;
 						string LoginPwd  = PrintData.ServivePwd;
-						string obj = ws.SyncBXDAuditing(cmbComp.Text,LoginUser,LoginPwd,"update",ds);	
-						if(obj != "0")
+						string rs = ws.SyncBXDAuditing(cmbComp.Text,LoginUser,LoginPwd,"update",ds);	
+						if(rs != "0")
 						{
 							Data.GetDataSet("HD_sp_Flow_SetSyncBXDAuditing @p_num = " + num);
 							string msg_operSucess  = base.GetMessage("msg_operSucess");

@@ -570,12 +570,12 @@ namespace BXD
                     ds.Tables[2].TableName = "oo_FlowState";
                     ds.Tables[3].TableName = "oo_StepState";
 
-                    string _zwu = PrintData.ServiveUser;
-                    string _zwp = PrintData.ServivePwd;
+                    string loginUser = PrintData.ServiveUser;
+                    string loginPwd = PrintData.ServivePwd;
                    
                     // "update" is sent for both approve and reject. The company is sent as the
                     // displayed name from cmbComp.
-                    string rs = s.SyncBXDAuditing(cmbComp.Text, _zwu, _zwp, "update", ds);
+                    string rs = s.SyncBXDAuditing(cmbComp.Text, loginUser, loginPwd, "update", ds);
                     // "0" is a refusal, which leaves the claim unflagged so it can be synced again.
                     if (rs != "0")
                     {
@@ -675,10 +675,10 @@ namespace BXD
                     ds.Tables[2].TableName = "oo_FlowState";
                     ds.Tables[3].TableName = "oo_StepState";
 
-                    string _zwu = PrintData.ServiveUser;
-                    string _zwp = PrintData.ServivePwd;
+                    string loginUser = PrintData.ServiveUser;
+                    string loginPwd = PrintData.ServivePwd;
 
-                    string rs = s.SyncBXDAuditing(cmbComp.Text, _zwu, _zwp, "update", ds);
+                    string rs = s.SyncBXDAuditing(cmbComp.Text, loginUser, loginPwd, "update", ds);
                     if (rs != "0")
                     {
                         Data.GetDataSet("HD_sp_Flow_SetSyncBXDAuditing @p_num = " + masterids);

@@ -868,8 +868,8 @@ namespace BXD
 		/// <summary>
 		/// 插入同步信息
 		/// </summary>
-		/// <param name="sysTypeID"></param>
-		private void insertSync(string sysTypeID)
+		/// <param name="billID"></param>
+		private void insertSync(string billID)
 		{
 			localhost.Sync sync=null;
 			try
@@ -880,11 +880,11 @@ namespace BXD
 				sync.Credentials=System.Net.CredentialCache.DefaultCredentials;
 				string strSQL="\r\nbegin\r\n"+
 					"\tdeclare @flowid decimal(18,0)\r\n"+
-					"\tselect @flowid=[BXA04] from GDLBXA where BXA01='"+SqlText(sysTypeID)+"'\r\n"+
+					"\tselect @flowid=[BXA04] from GDLBXA where BXA01='"+SqlText(billID)+"'\r\n"+
 					"\tselect * from oo_FlowState where sysFlStID=@flowid\r\n"+
 					"\tselect * from oo_StepState where sysFlStID=@flowid\r\n"+
-					"\tselect * from GDLBXA where BXA01='"+SqlText(sysTypeID)+"'\r\n"+
-					"\tselect * from GDLBXB where BXB02='"+SqlText(sysTypeID)+"'\r\n"+
+					"\tselect * from GDLBXA where BXA01='"+SqlText(billID)+"'\r\n"+
+					"\tselect * from GDLBXB where BXB02='"+SqlText(billID)+"'\r\n"+
 					"end\r\n";
 				DataSet ds=Data.GetDataSet(strSQL);
 				if(ds==null)
@@ -899,9 +899,9 @@ namespace BXD
 				ds.Tables[2].TableName="GDLBXA";
 				ds.Tables[3].TableName="GDLBXB";
 				string user= PrintData.ServiveUser;
-				string pad= PrintData.ServivePwd;
+				string pwd= PrintData.ServivePwd;
 				
-				string returnFlag=sync.SyncBXDInfo(cmbCompName.Text,user,pad,"insert",ds);
+				string returnFlag=sync.SyncBXDInfo(cmbCompName.Text,user,pwd,"insert",ds);
 				// A reply of exactly "0" means the remote side did not accept the claim; the sync
 				// flags stay unset so the claim can be synced again later.
 				if(returnFlag=="0")
@@ -920,9 +920,9 @@ namespace BXD
 				// semicolon before a second part; a reply without ';' throws here and lands in the
 				// catch, after the remote call has already gone through.
 				string[] arr3=arr2[1].Split(',');
-				strSQL="begin declare @flowid decimal(18,0)  select @flowid=[BXA04] from GDLBXA where BXA01='"+SqlText(sysTypeID)
-					+"'    update GDLBXA set BXA19='"+SqlText(arr1[0])+"',BXa20=1 where  BXA01='"+SqlText(sysTypeID)+"'";
-				strSQL+=" update GDLBXB set [BXB13]=1 where [BXB02]='"+SqlText(sysTypeID)+"' ";
+				strSQL="begin declare @flowid decimal(18,0)  select @flowid=[BXA04] from GDLBXA where BXA01='"+SqlText(billID)
+					+"'    update GDLBXA set BXA19='"+SqlText(arr1[0])+"',BXa20=1 where  BXA01='"+SqlText(billID)+"'";
+				strSQL+=" update GDLBXB set [BXB13]=1 where [BXB02]='"+SqlText(billID)+"' ";
 				strSQL+=" update oo_FlowState set [ForeignID]='"+SqlText(arr3[0])+"',bSynced=1 where [sysFlStID]= @flowid  ";
 				strSQL+=" update oo_StepState set bSynced=1 where [sysFlStID]=@flowid    end";
 				Data.ExecuteNoneQuery(strSQL);

@@ -350,21 +350,21 @@ namespace BXD
 			if(Data.ParseToString(c1FlexGrid1.Rows[numrow]["角色"])!=""&&Data.ParseToString(c1FlexGrid1.Rows[numrow]["角色ID"])!="")
 			{
 			
-				FrmRefRole ff=new FrmRefRole();
-				ff.strRoleId=Data.ParseToString(c1FlexGrid1.Rows[numrow]["角色ID"]);
-				ff.strRoleName=Data.ParseToString(c1FlexGrid1.Rows[numrow]["角色"]);
-				DialogResult aa=ff.ShowDialog();
-				if(aa!=DialogResult.OK)return;
-				roleName=ff.strRoleName;
-				roleId=ff.strRoleId;
+				FrmRefRole frm=new FrmRefRole();
+				frm.strRoleId=Data.ParseToString(c1FlexGrid1.Rows[numrow]["角色ID"]);
+				frm.strRoleName=Data.ParseToString(c1FlexGrid1.Rows[numrow]["角色"]);
+				DialogResult dr=frm.ShowDialog();
+				if(dr!=DialogResult.OK)return;
+				roleName=frm.strRoleName;
+				roleId=frm.strRoleId;
 			}
 			else
 			{
-				FrmRefRole ff=new FrmRefRole();
-				DialogResult aa=ff.ShowDialog();
-				if(aa!=DialogResult.OK)return;
-				roleName=ff.strRoleName;
-				roleId=ff.strRoleId;
+				FrmRefRole frm=new FrmRefRole();
+				DialogResult dr=frm.ShowDialog();
+				if(dr!=DialogResult.OK)return;
+				roleName=frm.strRoleName;
+				roleId=frm.strRoleId;
 			}
 			c1FlexGrid1.Rows[numrow]["角色"]=string.Empty;
 			
@@ -591,10 +591,10 @@ namespace BXD
 					//角色
 					string role=Data.ParseToString(c1FlexGrid1.Rows[i]["角色"]);
 					//角色ID
-					string salary=Data.ParseToString(c1FlexGrid1.Rows[i]["角色ID"]);
+					string roleIdList=Data.ParseToString(c1FlexGrid1.Rows[i]["角色ID"]);
 					//需要全部通过
 					string[] roles=role.Split(',');
-					string[] salarys=salary.Split(',');
+					string[] roleIds=roleIdList.Split(',');
 					allRole=0;
 					if(c1FlexGrid1.Rows[i]["需要全部通过"].ToString()=="True")allRole=1;
 
@@ -611,7 +611,7 @@ namespace BXD
 					}
 					for(int j=0;j<roles.Length;j++)
 					{
-						sql="insert into oo_step (sysFlowID,iStep,iRoleID,cRoleName,bAllFinish,cMemo) values ("+tempID+",@p"+steps.Count+",'"+salarys[j].Replace("'","''")+"','"+roles[j].Replace("'","''")+"','"+allRole+"','"+txtRemark.Text.Trim().Replace("'","''")+"') ";
+						sql="insert into oo_step (sysFlowID,iStep,iRoleID,cRoleName,bAllFinish,cMemo) values ("+tempID+",@p"+steps.Count+",'"+roleIds[j].Replace("'","''")+"','"+roles[j].Replace("'","''")+"','"+allRole+"','"+txtRemark.Text.Trim().Replace("'","''")+"') ";
 						sqlStrArray.Add(sql);
 						steps.Add(c1FlexGrid1.Rows[i]["步骤"].ToString().Trim());
 					}
@@ -783,13 +783,13 @@ namespace BXD
 		private void insertSync(string strFLowID,string operation)
 		{
 			//插入的操作之后，需要进行信息的添加和同步
-			Sync ff=null;
+			Sync sync=null;
 			try
 			{
-				ff=new Sync(PrintData.ServiceIP);
+				sync=new Sync(PrintData.ServiceIP);
 				//进行同步操作
-				ff.Timeout=600000000;
-				ff.Credentials=CredentialCache.DefaultCredentials;
+				sync.Timeout=600000000;
+				sync.Credentials=CredentialCache.DefaultCredentials;
 				string userName=PrintData.ServiveUser;
 				string pwd=PrintData.ServivePwd;
 				DataSet ds=new DataSet();
@@ -805,8 +805,8 @@ end";
 				ds.Tables[1].TableName="oo_Step";
 		
 				string returnResult="";
-				if(operation.ToLower()=="insert")returnResult=ff.SyncBXDFlow(cmbCompName.Text,userName, pwd, "insert",ds);
-				if(operation.ToLower()=="update")returnResult=ff.SyncBXDFlow(cmbCompName.Text,userName, pwd, "update",ds);
+				if(operation.ToLower()=="insert")returnResult=sync.SyncBXDFlow(cmbCompName.Text,userName, pwd, "insert",ds);
+				if(operation.ToLower()=="update")returnResult=sync.SyncBXDFlow(cmbCompName.Text,userName, pwd, "update",ds);
 				if(returnResult=="0")
 				{
 					string sMsg = base.GetMessage("msg_syncNotSucess");

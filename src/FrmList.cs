@@ -360,12 +360,12 @@ namespace BXD
 			{
 				// GetMessage returns "Not Found" or an empty string when a key has no text, and
 				// the built-in Chinese text is used instead.
-				string str11=GetMessage("msg_selectRecord");
-                if (str11 == "Not Found" || str11 == "")
+				string msg=GetMessage("msg_selectRecord");
+                if (msg == "Not Found" || msg == "")
                 {
-                    str11 = "请选择合适的记录!";
+                    msg = "请选择合适的记录!";
                 }
-				MessageBox.Show(str11);
+				MessageBox.Show(msg);
 				return;
 			}
 
@@ -419,17 +419,17 @@ namespace BXD
 		private void DelRecord()
 		{
 			DialogResult result = DialogResult.None;
-			string str2=GetMessage("msg_delSure");
-            if (str2 == "Not Found" || str2 == "")
+			string msg=GetMessage("msg_delSure");
+            if (msg == "Not Found" || msg == "")
             {
-                str2="您确定要执行删除操作吗？";
+                msg="您确定要执行删除操作吗？";
             }
-            string str3 = GetMessage("msg_delInfo");
-            if (str3 == "Not Found" || str3 == "")
+            string title = GetMessage("msg_delInfo");
+            if (title == "Not Found" || title == "")
             {
-                str3 ="删除提示信息";
+                title ="删除提示信息";
             }
-			result=MessageBox.Show(str2,str3,MessageBoxButtons.YesNo);
+			result=MessageBox.Show(msg,title,MessageBoxButtons.YesNo);
 			if (result != DialogResult.Yes) 
 				return;
 
@@ -454,12 +454,12 @@ namespace BXD
 					// whole delete before anything runs, including rows already queued.
 					if (Data.ParseToInt32(strSql) >= 1)
 					{
-                        str2 = GetMessage("msg_notAllowDel");
-                        if (str2 == "Not Found" || str2 == "")
+                        msg = GetMessage("msg_notAllowDel");
+                        if (msg == "Not Found" || msg == "")
                         {
-                            str2 = "此报销单已提交，不能删除!";
+                            msg = "此报销单已提交，不能删除!";
                         }
-						MessageBox.Show(str2);
+						MessageBox.Show(msg);
 						return;
 					}
 
@@ -481,12 +481,12 @@ namespace BXD
 			// An empty list here means no row had 选择 ticked.
 			if (nSql.Count == 0)
 			{
-				str2 = GetMessage("msg_delSelect");
-                if (str2 == "Not Found" || str2 == "")
+				msg = GetMessage("msg_delSelect");
+                if (msg == "Not Found" || msg == "")
                 {
-                    str2 = "请选择要删除的记录!";
+                    msg = "请选择要删除的记录!";
                 }
-				MessageBox.Show(str2);
+				MessageBox.Show(msg);
 				return;
 			}
 			try
@@ -501,12 +501,12 @@ namespace BXD
 				MessageBox.Show(e.ToString());
 				return;
 			}
-			str2 = GetMessage("msg_delSuccess");
-            if (str2 == "Not Found" || str2 == "")
+			msg = GetMessage("msg_delSuccess");
+            if (msg == "Not Found" || msg == "")
             {
-                str2 = "删除成功";
+                msg = "删除成功";
             }
-			MessageBox.Show(str2);
+			MessageBox.Show(msg);
 			showdata();
 		}
 
@@ -713,12 +713,12 @@ namespace BXD
 				}
 				else
 				{
-					string str116=GetMessage("msg_syncNotSucess");
-                    if (str116 == "Not Found" || str116 == "")
+					string msg=GetMessage("msg_syncNotSucess");
+                    if (msg == "Not Found" || msg == "")
                     {
-                        str116 = "同步没有成功，请重新操作！";
+                        msg = "同步没有成功，请重新操作！";
                     }
-					MessageBox.Show(str116);
+					MessageBox.Show(msg);
 				}
 
 			}

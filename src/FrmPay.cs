@@ -827,26 +827,26 @@ when 2 then '未付款' when 3 then '部分付款' when 4 then '已结清'when 5
         /// <summary>
         /// 同步推送
         /// </summary>
-        /// <param name="sysTypeID"></param>
+        /// <param name="orderID"></param>
         /// <returns></returns>
-        private bool insertSync(string sysTypeID)
+        private bool insertSync(string orderID)
         {
-            BXD.localhost.Sync Sync = null;
+            BXD.localhost.Sync sync = null;
             try
             {
                 // A bad service address fails here and the catch below shows why.
-                Sync = new Sync(PrintData.ServiceIP);
+                sync = new Sync(PrintData.ServiceIP);
                 // Timeout is in milliseconds, so 600000000 is roughly 6.9 days.
-                Sync.Timeout = 600000000;
-                Sync.Credentials = CredentialCache.DefaultCredentials;
-                string hs = PrintData.ServiveUser;
-                string mw = PrintData.ServivePwd;
-                string zh = "select BXA19 from GDLBXA where BXA01='" + SqlText(sysTypeID) + "'";
-                zh = Data.GetOneResult(zh);
+                sync.Timeout = 600000000;
+                sync.Credentials = CredentialCache.DefaultCredentials;
+                string user = PrintData.ServiveUser;
+                string pwd = PrintData.ServivePwd;
+                string remoteKey = "select BXA19 from GDLBXA where BXA01='" + SqlText(orderID) + "'";
+                remoteKey = Data.GetOneResult(remoteKey);
                 // A blank reply from the service is treated as a failed sync, and the payment is
                 // not recorded.
-                string str = Sync.SyncFK(cmbCompName.Text, hs, mw, zh, "0", m_strPersonCode);
-                if (str.Trim() == "")
+                string reply = sync.SyncFK(cmbCompName.Text, user, pwd, remoteKey, "0", m_strPersonCode);
+                if (reply.Trim() == "")
                 {
                     MessageBox.Show("同步没有成功，请重新操作！");
                     return false;
@@ -854,8 +854,8 @@ when 2 then '未付款' when 3 then '部分付款' when 4 then '已结清'when 5
                 // Both sync flags are set in one batch, the header by BXA01 and its lines by
                 // BXB02.
                 string sql = "begin update GDLBXA set BXA20=1 where BXA01='"
-                    + SqlText(sysTypeID) + "' update GDLBXB set BXB13=1 where BXB02='" +
-                    SqlText(sysTypeID) + "' end";
+                    + SqlText(orderID) + "' update GDLBXB set BXB13=1 where BXB02='" +
+                    SqlText(orderID) + "' end";
                 return Data.ExecuteNoneQuery(sql);
             }
             catch (Exception ec)

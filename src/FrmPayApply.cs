@@ -445,23 +445,23 @@ namespace BXD
 			txtApply.Text = m_strPersonName;
 			cmbDept.Text = sDeptName;
 			// Each label falls back to a built-in text when the message key is missing or empty.
-			string sPayType = GetMessage("msg_PayMode_Bill");
-			if(sPayType=="Not Found" ||sPayType == "")
-				sPayType = "支票";
-            string sPayType1 = GetMessage("msg_PayMode_Cash");
-            if (sPayType1 == "Not Found" || sPayType1 == "")
-                sPayType1 = "现金";
-            string sPayType2 = GetMessage("msg_PayMode_MO");
-            if (sPayType2 == "Not Found" || sPayType2 == "")
-                sPayType2 = "汇票";
-            string sPayType3 = GetMessage("msg_PayMode_ET");
-            if (sPayType3 == "Not Found" || sPayType3 == "")
-                sPayType3 = "电子转账";
+			string sPayBill = GetMessage("msg_PayMode_Bill");
+			if(sPayBill=="Not Found" ||sPayBill == "")
+				sPayBill = "支票";
+            string sPayCash = GetMessage("msg_PayMode_Cash");
+            if (sPayCash == "Not Found" || sPayCash == "")
+                sPayCash = "现金";
+            string sPayMO = GetMessage("msg_PayMode_MO");
+            if (sPayMO == "Not Found" || sPayMO == "")
+                sPayMO = "汇票";
+            string sPayET = GetMessage("msg_PayMode_ET");
+            if (sPayET == "Not Found" || sPayET == "")
+                sPayET = "电子转账";
 			// The numbers 1 to 4 become SelectedValue, which is stored in BXA22. getData restores
 			// the combo from that stored value, so the numbering must stay the same.
-			string sExpand="select 1 as 付款编号,'"+SqlText(sPayType)+"' as 付款方式 union select 2 as 付款编号,'"+SqlText(sPayType1)+"' as 付款方式 union select 3 as 付款编号,'"+SqlText(sPayType2)+"' as 付款方式 union select 4 as 付款编号,'"+SqlText(sPayType3)+"' as 付款方式";
+			string sSql="select 1 as 付款编号,'"+SqlText(sPayBill)+"' as 付款方式 union select 2 as 付款编号,'"+SqlText(sPayCash)+"' as 付款方式 union select 3 as 付款编号,'"+SqlText(sPayMO)+"' as 付款方式 union select 4 as 付款编号,'"+SqlText(sPayET)+"' as 付款方式";
 
-			DataTable dtTemp = Data.GetDataTable(sExpand);
+			DataTable dtTemp = Data.GetDataTable(sSql);
 
 			cmbPayFormat.DisplayMember = "付款方式";
 			cmbPayFormat.ValueMember = "付款编号";
@@ -477,7 +477,7 @@ namespace BXD
 
 		private void btnSave_Click(object sender, System.EventArgs e)
 		{
-			System.Collections.ArrayList strSql = new System.Collections.ArrayList();
+			System.Collections.ArrayList sqlList = new System.Collections.ArrayList();
 			string sSql;
 
 			if(PayID=="")
@@ -501,7 +501,7 @@ namespace BXD
 					",0"+
 					")";
 
-				strSql.Add(sSql);
+				sqlList.Add(sSql);
 				
 				// The detail row points at its header through @@identity, so it has to run in
 				// the same batch right after the header insert.
@@ -517,11 +517,11 @@ namespace BXD
 					",0"+
 					")";
 
-				strSql.Add(sSql);
-				if(strSql.Count>0)
+				sqlList.Add(sSql);
+				if(sqlList.Count>0)
 				{
 					// A serial that another user took at the same time is refused (BXA02 is unique).
-					if(!Data.ExecuteNoneQueryMulti(strSql))
+					if(!Data.ExecuteNoneQueryMulti(sqlList))
 					{
 						string fail = GetMessage("msg_saveFail");
 						if(fail=="Not Found" || fail == "")
@@ -540,7 +540,7 @@ namespace BXD
 				sSql="update  GDLBXA set [BXA08]='"+SqlText(txtMoney.Text.Trim())+"'"+
 					",[BXA22]='"+SqlText(cmbPayFormat.SelectedValue.ToString())+"' where [BXA02]='"+SqlText(txtOrder.Text.Trim())+"'";
 
-				strSql.Add(sSql);
+				sqlList.Add(sSql);
 
 				sSql=" update GDlBXB set BXB06='"+SqlText(txtBankCode.Text.Trim())+"'"+
 					",BXB08='"+SqlText(txtMoney.Text.Trim())+"'"+
@@ -548,10 +548,10 @@ namespace BXD
 					",BXB80='"+SqlText(txtCustomer.Text.Trim())+"'"+
 					" where [BXB02] in (select [BXA01] from [GDLBXA] where [BXA02]='"+SqlText(txtOrder.Text.Trim())+"')";
 
-				strSql.Add(sSql);
-				if(strSql.Count>0)
+				sqlList.Add(sSql);
+				if(sqlList.Count>0)
 				{
-					Data.ExecuteNoneQueryMulti(strSql);
+					Data.ExecuteNoneQueryMulti(sqlList);
 
 					// In the update path, the id is found again through the serial shown in
 					// txtOrder.
@@ -576,15 +576,15 @@ namespace BXD
 				MessageBox.Show("没有单据!");
 				return;
 			}
-			FrmTiShi objt = new FrmTiShi();
-			objt.OrderID = PayID;
-			objt.OrderType = "3";
-			System.Windows.Forms.DialogResult dr = objt.ShowDialog();
-			objt.Dispose();
+			FrmTiShi frm = new FrmTiShi();
+			frm.OrderID = PayID;
+			frm.OrderType = "3";
+			System.Windows.Forms.DialogResult dr = frm.ShowDialog();
+			frm.Dispose();
 			if(dr!=System.Windows.Forms.DialogResult.Yes)
 				return;
 
-			string m_ErrMsg = string.Empty;
+			string msg = string.Empty;
 			string val=string.Empty;
 			try
 			{
@@ -597,38 +597,38 @@ namespace BXD
 				if(Convert.ToDecimal(val) == 0)
 				{
 
-					m_ErrMsg = GetMessage("msg_submitFail"); 
-					if(m_ErrMsg=="Not Found" || m_ErrMsg == "")
-						m_ErrMsg = "提交失败!";
+					msg = GetMessage("msg_submitFail"); 
+					if(msg=="Not Found" || msg == "")
+						msg = "提交失败!";
 
-					MessageBox.Show(m_ErrMsg);
+					MessageBox.Show(msg);
 					return;
 				}
 				if(Convert.ToDecimal(val) == -1)
 				{
-					m_ErrMsg = GetMessage("msg_recordNotExist");
-					if(m_ErrMsg=="Not Found" || m_ErrMsg == "")
-						m_ErrMsg = "单据不存在!";
+					msg = GetMessage("msg_recordNotExist");
+					if(msg=="Not Found" || msg == "")
+						msg = "单据不存在!";
 
-					MessageBox.Show(m_ErrMsg);
+					MessageBox.Show(msg);
 					return;
 				}
 				if(Convert.ToDecimal(val) == -2)
 				{
-					m_ErrMsg = GetMessage("msg_recordAlreadySubmit");
-					if(m_ErrMsg=="Not Found" || m_ErrMsg == "")
-						m_ErrMsg = "单据已提交!";
+					msg = GetMessage("msg_recordAlreadySubmit");
+					if(msg=="Not Found" || msg == "")
+						msg = "单据已提交!";
 
-					MessageBox.Show(m_ErrMsg);
+					MessageBox.Show(msg);
 					return;
 				}
 				if(Convert.ToDecimal(val) == -3)
 				{
-					m_ErrMsg = GetMessage("msg_notSetFlow");
-					if(m_ErrMsg=="Not Found" || m_ErrMsg == "")
-						m_ErrMsg = "没有设置相应的基本流程!";
+					msg = GetMessage("msg_notSetFlow");
+					if(msg=="Not Found" || msg == "")
+						msg = "没有设置相应的基本流程!";
 
-					MessageBox.Show(m_ErrMsg);
+					MessageBox.Show(msg);
 					return;
 				}
 				if(Convert.ToDecimal(val) >0)
@@ -638,11 +638,11 @@ namespace BXD
 					// the success message below is shown either way.
 					insertSync(PayID);
 
-					m_ErrMsg = GetMessage("msg_submitSucess");
-					if(m_ErrMsg=="Not Found" || m_ErrMsg == "")
-						m_ErrMsg = "提交成功!";
+					msg = GetMessage("msg_submitSucess");
+					if(msg=="Not Found" || msg == "")
+						msg = "提交成功!";
 
-					MessageBox.Show(m_ErrMsg);
+					MessageBox.Show(msg);
 
 					btnSave.Enabled = false;
 					btnTiJiao.Enabled = false;
@@ -673,16 +673,16 @@ namespace BXD
 			txtMoneyCaptial.Text = PrintData.ConvertToChineseMoney(Data.ParseToDecimal(txtMoney.Text));
 		}
 
-		private void insertSync(string sysTypeID)
+		private void insertSync(string orderID)
 		{
-			BXD.localhost.Sync obj = null;
+			BXD.localhost.Sync sync = null;
 
 			try
 			{
 				// A bad service address fails here and the catch below shows why.
-				obj = new BXD.localhost.Sync(PrintData.ServiceIP);
-				obj.Timeout = 600000000;
-				obj.Credentials = System.Net.CredentialCache.DefaultCredentials;
+				sync = new BXD.localhost.Sync(PrintData.ServiceIP);
+				sync.Timeout = 600000000;
+				sync.Credentials = System.Net.CredentialCache.DefaultCredentials;
 				string UserName="";
 				string PassWord="";
 				string sSql;
@@ -691,11 +691,11 @@ namespace BXD
 				sSql =@"
 begin
 	declare @flowid decimal(18,0)
-	select @flowid=[BXA04] from GDLBXA where BXA01='"+SqlText(sysTypeID)+@"'
+	select @flowid=[BXA04] from GDLBXA where BXA01='"+SqlText(orderID)+@"'
 	select * from oo_FlowState where sysFlStID=@flowid
 	select * from oo_StepState where sysFlStID=@flowid
-	select * from GDLBXA where BXA01='"+SqlText(sysTypeID)+@"'
-	select * from GDLBXB where BXB02='"+SqlText(sysTypeID)+@"'
+	select * from GDLBXA where BXA01='"+SqlText(orderID)+@"'
+	select * from GDLBXB where BXB02='"+SqlText(orderID)+@"'
 end
 ";
 				
@@ -724,29 +724,29 @@ end
 
 				// The company sent is the one picked in cmbCompName. The credentials come from the
 				// system parameter rows read above.
-				string sExpand = obj.SyncBXDInfo(cmbCompName.Text,UserName,PassWord,"insert",dstemp);
+				string reply = sync.SyncBXDInfo(cmbCompName.Text,UserName,PassWord,"insert",dstemp);
 	
-				if(sExpand =="0")
+				if(reply =="0")
 				{
 					MessageBox.Show("同步没有成功，请重新操作！");
 					return;
 				}
 
-				string[] UpdataString = sExpand.Split(new char[]{','});
-				string[] sString = sExpand.Split(new char[]{';'});
-				string DJD = sString[1];
+				string[] billFields = reply.Split(new char[]{','});
+				string[] parts = reply.Split(new char[]{';'});
+				string flowPart = parts[1];
 				// The reply is read in two ways: its first comma field is stored in BXA19, and the
 				// first comma field of its second semicolon segment becomes ForeignID. For
 				// example, "A,x;B,y" gives "A" and "B". A reply without a ';' throws here, and the
 				// catch below reports it.
-				string[] djbz = DJD.Split(new char[]{','});
+				string[] flowFields = flowPart.Split(new char[]{','});
 
 				// The flow id is looked up again inside this batch so that the header, detail,
 				// flow and step rows are all marked synced for the same flow in a single call.
-				sSql ="begin declare @flowid decimal(18,0)  select @flowid=[BXA04] from GDLBXA where BXA01='"+SqlText(sysTypeID)+"'  "+
-					"  update GDLBXA set BXA19='"+SqlText(UpdataString[0])+"',BXa20=1 where  BXA01='"+SqlText(sysTypeID)+"'";
-				sSql = sSql+ " update GDLBXB set [BXB13]=1 where [BXB02]='"+SqlText(sysTypeID)+"' ";
-				sSql = sSql + " update oo_FlowState set [ForeignID]='"+SqlText(djbz[0])+"',bSynced=1 where [sysFlStID]= @flowid  ";
+				sSql ="begin declare @flowid decimal(18,0)  select @flowid=[BXA04] from GDLBXA where BXA01='"+SqlText(orderID)+"'  "+
+					"  update GDLBXA set BXA19='"+SqlText(billFields[0])+"',BXa20=1 where  BXA01='"+SqlText(orderID)+"'";
+				sSql = sSql+ " update GDLBXB set [BXB13]=1 where [BXB02]='"+SqlText(orderID)+"' ";
+				sSql = sSql + " update oo_FlowState set [ForeignID]='"+SqlText(flowFields[0])+"',bSynced=1 where [sysFlStID]= @flowid  ";
 				sSql += " update oo_StepState set bSynced=1 where [sysFlStID]=@flowid    end";
 				Data.ExecuteNoneQuery(sSql);
 
@@ -776,8 +776,8 @@ end
 				PO_Order1 = stryear	+ "00000000000001";
 			else
 			{
-				string strLastSix = PO_Order.Remove(0,4);
-				PO_Order1 = stryear+strLastSix;
+				string strSequence = PO_Order.Remove(0,4);
+				PO_Order1 = stryear+strSequence;
 			}
 
 			return PO_Order1;

@@ -450,7 +450,7 @@ namespace BXD
         private void pay()
         {
             // The statements for every selected row are collected in this list.
-            System.Collections.ArrayList a_s = new System.Collections.ArrayList();
+            System.Collections.ArrayList sqlList = new System.Collections.ArrayList();
             bool isNotSel = true;           
             try
             {
@@ -464,10 +464,10 @@ namespace BXD
                         // approved amount. For example, approved 500 and paid 200 becomes paid
                         // 500, so 未付金额 drops to 0.
                         string strSql = "update GDLBXA set BXA85=4,BXA10=BXA09,BXA83='" + SqlText(m_strPersonCode) +"',BXA84=getdate(),BXA87='"+SqlText(m_strPersonName)+"' where BXA01='" + BXD.Data.ParseToDecimal(c1FlexGrid1.Rows[i]["ID"]) + "' ";
-                        a_s.Add(strSql);
+                        sqlList.Add(strSql);
                        
                         strSql = "update GDLBXB set BXB10=BXB09,BXB83='" + SqlText(m_strPersonCode) + "',BXB84=getdate(),BXB87='" + SqlText(m_strPersonName) + "' where BXB02=" + BXD.Data.ParseToDecimal(c1FlexGrid1.Rows[i]["ID"]) + "";
-                        a_s.Add(strSql);
+                        sqlList.Add(strSql);
 
                         // The remote sync runs before the local update for each row. If the sync
                         // fails, the method returns at once, so rows after the failing one are
@@ -478,7 +478,7 @@ namespace BXD
                             MessageBox.Show("付款失败!\n");
                             return;
                         }
-                        BXD.Data.ExecuteNoneQueryMulti(a_s);
+                        BXD.Data.ExecuteNoneQueryMulti(sqlList);
                         // Stays true only if no row was ticked. That case shows the "select a
                         // record" message instead of success.
                         isNotSel = false;
@@ -523,7 +523,7 @@ namespace BXD
         /// on an empty reply or any exception, and shows a message in both cases. The argument is
         /// the grid's ID, i.e. BXA01.
         /// </summary>
-        private bool insertSync(string sysTypeID)
+        private bool insertSync(string orderID)
         {
             localhost.Sync ws = null;
             try
@@ -535,7 +535,7 @@ namespace BXD
                 ws.Credentials = CredentialCache.DefaultCredentials;
                 string username = PrintData.ServiveUser;
                 string pwd = PrintData.ServivePwd;
-                string zhiBanID = "select BXA19 from GDLBXA where BXA01=" + sysTypeID;
+                string zhiBanID = "select BXA19 from GDLBXA where BXA01=" + orderID;
                 zhiBanID = BXD.Data.GetOneResult(zhiBanID);
                 // The service gets the BXA19 value of the record, not its ID. A blank or
                 // whitespace-only reply counts as failure.
@@ -549,13 +549,13 @@ namespace BXD
 
                 // Both the header flag (BXA20) and the detail flag (BXB13) are set in one batch,
                 // so the two tables are marked together.
-                string updateString = "begin update GDLBXA set BXA20=1 where BXA01=" + sysTypeID + 
-                    " update GDLBXB set BXB13=1 where BXB02=" + sysTypeID + " end";
+                string updateString = "begin update GDLBXA set BXA20=1 where BXA01=" + orderID + 
+                    " update GDLBXB set BXB13=1 where BXB02=" + orderID + " end";
                 return BXD.Data.ExecuteNoneQuery(updateString);
             }
-            catch (Exception eee)
+            catch (Exception ex)
             {
-                MessageBox.Show(eee.Message);
+                MessageBox.Show(ex.Message);
                 return false;
             }
         }
