@@ -411,7 +411,7 @@ namespace BXD
 			// put into an IN (...) list unquoted, so it must be a comma-separated list of role
 			// IDs.
 			if(roleIDs.Trim() == "")
-				roleIDs = Convert.ToString(Data.GetOneResult("select dbo.YCH_fn_GetUserRoles(" + ModCommonVariable.g_CurrentUserID + ",2)"));
+				roleIDs = Data.GetOneResult("select dbo.YCH_fn_GetUserRoles(" + ModCommonVariable.g_CurrentUserID + ",2)");
 
 			// Each status label falls back to built-in text when the message lookup returns "Not
 			// Found" or an empty string.
@@ -543,9 +543,6 @@ namespace BXD
 
 			if(C1FlexGrid1.Cols.Count > 0)
 			{
-				int rows = C1FlexGrid1.Rows.Count;
-				int cols = C1FlexGrid1.Cols.Count;
-
 				// Hides the last column, which is canEdit in every query built here.
 				C1FlexGrid1.Cols[C1FlexGrid1.Cols.Count - 1].Visible = false;
 			}
@@ -655,7 +652,7 @@ namespace BXD
 
 			string roleIDs = ModCommonVariable.g_CurrentUserRoles_Using;
 			if(roleIDs.Trim() == "")
-				roleIDs = Convert.ToString(Data.GetOneResult("select dbo.YCH_fn_GetUserRoles(" + ModCommonVariable.g_CurrentUserID + ",2)"));
+				roleIDs = Data.GetOneResult("select dbo.YCH_fn_GetUserRoles(" + ModCommonVariable.g_CurrentUserID + ",2)");
 
 			// Any result other than "1" means this user may not act on the claim at its current
 			// state, and nothing is changed.
@@ -694,8 +691,7 @@ namespace BXD
 						ws =new BXD.localhost.Sync(PrintData.ServiceIP);
 						// Timeout is in milliseconds.
 						ws.Timeout = 600000000;
-						System.Net.ICredentials myCred = System.Net.CredentialCache.DefaultCredentials;  
-						ws.Credentials = myCred;
+						ws.Credentials = System.Net.CredentialCache.DefaultCredentials;
 						System.Data.DataSet ds = Data.GetDataSet("HD_sp_Flow_GetSyncBXDAuditing @p_num = " + num);
 						// The four result tables are renamed in this fixed order, so the stored
 						// procedure must return them in this order.
@@ -764,7 +760,7 @@ namespace BXD
 
 			string roleIDs = ModCommonVariable.g_CurrentUserRoles_Using;
 			if(roleIDs.Trim() == "")
-				roleIDs = Convert.ToString(Data.GetOneResult("select dbo.YCH_fn_GetUserRoles(" + ModCommonVariable.g_CurrentUserID + ",2)"));
+				roleIDs = Data.GetOneResult("select dbo.YCH_fn_GetUserRoles(" + ModCommonVariable.g_CurrentUserID + ",2)");
 
 			string auditStatus = Data.GetOneResult("HD_sp_Flow_GetAuditStatus @p_RoleIDs='" + SqlText(roleIDs) + "',@p_num=" + num);
 			if(auditStatus != "1")
@@ -805,8 +801,7 @@ namespace BXD
 					{
 						ws =new BXD.localhost.Sync(PrintData.ServiceIP);
 						ws.Timeout = 600000000;
-						System.Net.ICredentials myCred = System.Net.CredentialCache.DefaultCredentials;  
-						ws.Credentials = myCred;
+						ws.Credentials = System.Net.CredentialCache.DefaultCredentials;
 						System.Data.DataSet ds =  Data.GetDataSet("HD_sp_Flow_GetSyncBXDAuditing @p_num = " + num);
 						ds.Tables[0].TableName = "GDLBXA";
 						ds.Tables[1].TableName = "GDLBXB";
@@ -893,7 +888,6 @@ namespace BXD
 			if(C1FlexGrid1.Row > 0 && C1FlexGrid1.Row < C1FlexGrid1.Rows.Count)
 			{
 				string num = C1FlexGrid1.Rows[C1FlexGrid1.Row]["流水号"].ToString();
-				string bxStatus = C1FlexGrid1.Rows[C1FlexGrid1.Row]["当前状态"].ToString();
 
 				BXD.FrmAuditingBXD.DefInstance.txtNum.Text = num;
 				BXD.FrmAuditingBXD.DefInstance.btnNotPass.Enabled = true;

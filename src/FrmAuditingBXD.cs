@@ -478,9 +478,6 @@ namespace BXD
 			}
 
             string masterids = Data.ParseToDecimal(txtNum.Text).ToString();
-            clsBXD bxdobj = new clsBXD();
-            string perid = ModCommonVariable.g_CurrentPersonID;
-            string pername = bxdobj.getPerName(perid);
             string roleids = ModCommonVariable.g_CurrentUserRoles_Using;
             // When no roles are active in the session, they are read from the database. The same
             // fallback is repeated in both button handlers.
@@ -539,13 +536,13 @@ namespace BXD
             for (int i = 1; i < C1FlexGrid1.Rows.Count; i++)
             {
                 sql = "HD_sp_Flow_UpdateSubBxd @p_userNum='" + perid + "',@p_userName='" + pername + "',@p_num=" + masterids + ",@p_lineNum=" + Data.ParseToInt32(C1FlexGrid1.Rows[i]["行号"]).ToString() +
-                      ",@p_passMoney=" + Data.ParseToDecimal(C1FlexGrid1.Rows[i]["批准金额"]).ToString() + ",@p_passOpinion='" + EscapeSql(Data.ParseToString(C1FlexGrid1.Rows[i]["审批意见"]).ToString()) + "'";
+                      ",@p_passMoney=" + Data.ParseToDecimal(C1FlexGrid1.Rows[i]["批准金额"]).ToString() + ",@p_passOpinion='" + EscapeSql(Data.ParseToString(C1FlexGrid1.Rows[i]["审批意见"])) + "'";
                 sqlarr.Add(sql);
             }
             // The header amount is the lines' approved total, summed afresh so the last edit counts.
             C1FlexGrid1_AfterRowColChange(null, null);
             sql = "HD_sp_Flow_UpdateMainBxd  @p_userNum='" + perid + "',@p_userName='" + pername + "',@p_num=" + masterids + ",@p_passMoney=" + Data.ParseToDecimal(txtPassMoney.Text).ToString() +
-                   ",@p_passOpinion='" + EscapeSql(Data.ParseToString(txtOpinion.Text).ToString()) + "'";
+                   ",@p_passOpinion='" + EscapeSql(Data.ParseToString(txtOpinion.Text)) + "'";
             sqlarr.Add(sql);
             // The web service is called only after every statement in the batch reports success,
             // so a database failure never reaches accounting.
@@ -593,9 +590,8 @@ namespace BXD
                         return;
                     }
                 }
-                catch(Exception ex)
+                catch(Exception)
                 {
-                    string strex = ex.Message;
                     string msg = GetMessage("msg_syncNotSucess");
                     if (msg == "Not Found" || msg == "") msg = "同步没有成功，请重新操作！";
                     MessageBox.Show(msg);
@@ -652,12 +648,12 @@ namespace BXD
                 // Every line is written with an approved amount of 0, but the approver's per-line
                 // opinions are kept.
                 sql = "HD_sp_Flow_UpdateSubBxd @p_userNum='" + perid + "',@p_userName='" + pername + "',@p_num=" + masterids + ",@p_lineNum=" + Data.ParseToInt32(C1FlexGrid1.Rows[i]["行号"]).ToString() +
-                      ",@p_passMoney=0,@p_passOpinion='" + EscapeSql(Data.ParseToString(C1FlexGrid1.Rows[i]["审批意见"]).ToString()) + "'";
+                      ",@p_passMoney=0,@p_passOpinion='" + EscapeSql(Data.ParseToString(C1FlexGrid1.Rows[i]["审批意见"])) + "'";
                 sqlarr.Add(sql);
             }
             // The header is saved with amount 0 and the overall opinion.
             sql = "HD_sp_Flow_deleteMainBxd  @p_userNum='" + perid + "',@p_userName='" + pername + "',@p_num=" + masterids + ",@p_passMoney=0" +
-                   ",@p_passOpinion='" + EscapeSql(Data.ParseToString(txtOpinion.Text).ToString()) + "'";
+                   ",@p_passOpinion='" + EscapeSql(Data.ParseToString(txtOpinion.Text)) + "'";
             sqlarr.Add(sql);
             if (Data.ExecuteNoneQueryMulti(sqlarr))
             {

@@ -415,13 +415,6 @@ namespace BXD
             this.cmbcurrency.Text = this.cmbcurrency.Items[0].ToString();
 			this.c1FlexGrid1.Rows.Count=1;
 			clsBXD cls=new clsBXD();
-			string curPerson=ModCommonVariable.g_CurrentPersonID;//登录人的ID
-			string curPersonName=cls.getPerName(curPerson);//登录人的姓名
-			string curRole=ModCommonVariable.g_CurrentUserRoles_Using;//登录人的当前角色
-			// If no role is active, the role is looked up from the database; curRole is not used
-			// again after this point.
-			if(curRole.Trim()=="")
-				curRole =Data.GetOneResult("select dbo.YCH_fn_GetUserRoles("+ModCommonVariable.g_CurrentUserID+",2)");
 		 
 			  strPersonCode=ModCommonVariable.g_CurrentPersonID;
 				this.txtPerson.Text=cls.getPerName(strPersonCode);
@@ -476,7 +469,7 @@ namespace BXD
 			this.c1FlexGrid1.Rows.Count=arrName.Length+1;
 			for(i=0;i<arrName.Length;i++)
 			{
-				c1FlexGrid1.Rows[i+1]["行号"]=Data.ParseToString((i+1));
+				c1FlexGrid1.Rows[i+1]["行号"]=Data.ParseToString(i+1);
 				c1FlexGrid1.Rows[i+1]["费用名称"]=strFeeName;
 				c1FlexGrid1.Rows[i+1]["费用编号"]="65";
 				// Each fee is parsed once for the cell and once more for the total, so the total
@@ -590,7 +583,7 @@ namespace BXD
 		{
 			this.c1FlexGrid1.Rows.Count+=1;
 			// The new row's number is its grid index, so row numbers run from 1 below the header.
-			c1FlexGrid1.Rows[c1FlexGrid1.Rows.Count-1]["行号"]=Convert.ToInt16(c1FlexGrid1.Rows.Count-1).ToString();
+			c1FlexGrid1.Rows[c1FlexGrid1.Rows.Count-1]["行号"]=(c1FlexGrid1.Rows.Count-1).ToString();
 
 		}
 		/// <summary>

@@ -375,8 +375,6 @@ namespace BXD
 			c1FlexGrid1.Rows[numrow]["角色ID"]=roleId;
 			c1FlexGrid1.SetData(numrow,"角色",roleName);
 			c1FlexGrid1.SetData(numrow,"角色ID",roleId);
-			roleName=string.Empty;
-			roleId=string.Empty;
 
 		}
 		
@@ -432,7 +430,7 @@ namespace BXD
 		{
 			//添加记录
 			c1FlexGrid1.Rows.Count=c1FlexGrid1.Rows.Count+1;
-			c1FlexGrid1.Rows[c1FlexGrid1.Rows.Count-1]["步骤"]=Convert.ToInt16(c1FlexGrid1.Rows.Count-1).ToString();
+			c1FlexGrid1.Rows[c1FlexGrid1.Rows.Count-1]["步骤"]=(c1FlexGrid1.Rows.Count-1).ToString();
 			c1FlexGrid1.Rows[c1FlexGrid1.Rows.Count-1]["需要全部通过"]=false;
 		}
 
@@ -655,7 +653,7 @@ namespace BXD
 			
 			if(flowTable.Rows.Count>0)
 			{
-				cmbCompName.Text=Data.ParseToString(flowTable.Rows[0]["公司"].ToString());
+				cmbCompName.Text=Data.ParseToString(flowTable.Rows[0]["公司"]);
 				if(flowTable.Rows[0]["部门"].ToString()!=string.Empty)
 				{
 					cmbuseDept.SelectedValue=flowTable.Rows[0]["部门"].ToString();
@@ -678,7 +676,7 @@ namespace BXD
 			DataColumn tempCol3=new DataColumn();
 			tempCol3.ColumnName="需要全部通过";
 			tempCol3.Caption="需要全部通过";
-			tempCol3.DataType=System.Type.GetType("System.Boolean");
+			tempCol3.DataType=typeof(bool);
 			DataColumn tempCol4=new DataColumn();
 			tempCol4.ColumnName="角色ID";
 			tempCol4.Caption="角色ID";
@@ -704,8 +702,7 @@ namespace BXD
 					{
 						role=role.Substring(1);
 						roleId=roleId.Substring(1);
-						DataRow tempRow=null;
-						tempRow=tempTable.NewRow();
+						DataRow tempRow=tempTable.NewRow();
 						tempRow["步骤"]=stepTable.Rows[i-1]["步骤"].ToString();
 						tempRow["角色"]=role;
 						tempRow["角色ID"]=roleId;
@@ -730,8 +727,7 @@ namespace BXD
 				//交新加的最后的信息入表中
 				role=role.Substring(1);
 				roleId=roleId.Substring(1);
-				DataRow tempLastRow=null;
-				tempLastRow=tempTable.NewRow();
+				DataRow tempLastRow=tempTable.NewRow();
 				tempLastRow["步骤"]=stepTable.Rows[stepTable.Rows.Count-1]["步骤"].ToString();
 				tempLastRow["角色"]=role;
 				tempLastRow["角色ID"]=roleId;
@@ -792,13 +788,12 @@ namespace BXD
 				sync.Credentials=CredentialCache.DefaultCredentials;
 				string userName=PrintData.ServiveUser;
 				string pwd=PrintData.ServivePwd;
-				DataSet ds=new DataSet();
 				string sql=@"
 begin
 	select * from oo_Flow where sysFlowID='"+strFLowID+@"'
 	select * from oo_Step where sysFlowID='"+strFLowID+@"'
 end";
-				ds=Data.GetDataSet(sql);
+				DataSet ds=Data.GetDataSet(sql);
 				if(ds==null)return;
 				if(ds.Tables.Count==0)return;
 				ds.Tables[0].TableName="oo_Flow";

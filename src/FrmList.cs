@@ -393,13 +393,12 @@ namespace BXD
 			// The company list holds one entry, the current company, and its text is sent as the
 			// company name during sync.
 			cmbCompName.Items.Add(Data.CompanyName);
-			cmbCompName.Text = (cmbCompName.Items[0]).ToString();
+			cmbCompName.Text = cmbCompName.Items[0].ToString();
 
 			//类别
 			string strSQL = "select sysTypeID as ID,cTYpeName as 类别名称 from sb_FlowType where iType='2'";
 			DataTable dt=Data.GetDataTable(strSQL);
-			DataRow NullRow = null;
-			NullRow = dt.NewRow();
+			DataRow NullRow = dt.NewRow();
 			NullRow.ItemArray[0] = string.Empty;
 			NullRow["类别名称"] = string.Empty;
 			// The blank row at index 0 lets the user choose no category.
@@ -631,7 +630,7 @@ namespace BXD
 
 			// The blank first row from initForm yields an empty value, which skips the category
 			// filter.
-			if (Data.ParseToString(cmbType.SelectedValue).ToString() != "")
+			if (Data.ParseToString(cmbType.SelectedValue) != "")
                 strSql += " and BXA03='" + Data.ParseToString(cmbType.SelectedValue).Replace("'", "''") + "'";
 
 			DataTable dt = Data.GetDataTable(strSql, dateTimePicker1.Value.Date, dateTimePicker2.Value);
@@ -677,15 +676,13 @@ namespace BXD
 
 				DataSet ds = new DataSet();
 				//表头信息
-				DataTable dt = new DataTable();
 				// strBXA01 goes into the IN list as-is, so it must already be a comma-separated
 				// list of quoted claim IDs.
-				dt = Data.GetDataTable("select * from GDLBXA where BXA01 in (" + strBXA01 + ")");
+				DataTable dt = Data.GetDataTable("select * from GDLBXA where BXA01 in (" + strBXA01 + ")");
                 dt.TableName = "GDLBXA";
 
 				//明细信息
-				DataTable dt2 = new DataTable();
-                dt2 = Data.GetDataTable("select * from GDLBXB where BXB02 in(" + strBXA01 + ")");
+				DataTable dt2 = Data.GetDataTable("select * from GDLBXB where BXB02 in(" + strBXA01 + ")");
                 dt2.TableName = "GDLBXB";
 
 				// Copies are added because a DataTable can belong to only one DataSet.

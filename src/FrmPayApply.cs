@@ -432,12 +432,6 @@ namespace BXD
 			cmbCompName.Text  =cmbCompName.Items[0].ToString();
 
 			clsBXD objBXD = new clsBXD();
-            string sPerID = ModCommonVariable.g_CurrentPersonID;
-            string sPerName = objBXD.getPerName(sPerID);
-            string Roles = ModCommonVariable.g_CurrentUserRoles_Using;
-            if(Roles.Trim()=="")
-                Roles = Data.GetOneResult("select dbo.YCH_fn_GetUserRoles(" + ModCommonVariable.g_CurrentUserID + ",2)");
-
 			m_strPersonCode = ModCommonVariable.g_CurrentPersonID;
 			m_strPersonName = objBXD.getPerName(m_strPersonCode);
 			string sDeptID = ModCommonVariable.g_CurrentPersonDept;

@@ -320,8 +320,7 @@ namespace BXD
             // A blank row is inserted at index 0 so the list starts with a "no category" choice.
             string sql = "select sysTypeID as ID,cTYpeName as 类别名称 from sb_FlowType ";
             DataTable tableType = BXD.Data.GetDataTable(sql);
-            DataRow typeDr = null;
-            typeDr = tableType.NewRow();
+            DataRow typeDr = tableType.NewRow();
             typeDr.ItemArray[0] = string.Empty;
             typeDr["类别名称"] = string.Empty;
             tableType.Rows.InsertAt(typeDr, 0);
@@ -458,7 +457,7 @@ namespace BXD
                 for (int i = 1; i < c1FlexGrid1.Rows.Count; i++)
                 {
                     // The 选择 column is a bit, so a ticked row reads back as "True".
-                    if (((c1FlexGrid1.Rows[i]["选择"]).ToString()) == "True")
+                    if (c1FlexGrid1.Rows[i]["选择"].ToString() == "True")
                     {
                         // Marks the record fully paid: status 4, and the paid amount is set to the
                         // approved amount. For example, approved 500 and paid 200 becomes paid
@@ -541,7 +540,7 @@ namespace BXD
                 // whitespace-only reply counts as failure.
                 string strBack = ws.SyncFK(cmbCompName.Text, username, pwd, zhiBanID, "0", m_strPersonCode);
 
-                if ((strBack.Trim()) == "")
+                if (strBack.Trim() == "")
                 {
                     MessageBox.Show("同步没有成功，请重新操作！");
                     return false;

@@ -461,17 +461,15 @@ namespace BXD
 			try
 			{
 				//同步服务器
-				string strIPserver=PrintData.ServiceIP;
-				objWeb=new localhost.Sync(strIPserver);
+				objWeb=new localhost.Sync(PrintData.ServiceIP);
 				//sync object
 				objWeb.Timeout = 600000000;
 				objWeb.Credentials = System.Net.CredentialCache.DefaultCredentials;
 				string strUserName=PrintData.ServiveUser;
 				string strUserPwd=PrintData.ServivePwd;
 
-				System.Data.DataSet ds=new System.Data.DataSet();
 				//获得本地类别
-				ds=Data.GetDataSet("select * from sb_FlowTYpe where sysTYpeID='"+SqlText(sysTypeID)+"'");
+				System.Data.DataSet ds=Data.GetDataSet("select * from sb_FlowTYpe where sysTYpeID='"+SqlText(sysTypeID)+"'");
 				//系统默认表名
 				ds.Tables[0].TableName="sb_FlowType";
 

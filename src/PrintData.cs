@@ -25,10 +25,8 @@ namespace BXD
             private int xStart=80,yStart=80;
             //当前的行和列的坐标
             private int xPosition = 0, yPosition = 0;
-            //是否需要下一页
-            private string hasmorepages = "false";
         //变量
-			private string ID,cOrderCode,dBX,cCompName,cDeptName,cPersonName,dFK,cPayMode;
+			private string cOrderCode,dBX,cCompName,cDeptName,cPersonName,dFK,cPayMode;
 			private decimal iApplyMoney=0.00M;
 			private string cApplyReason,cGatherComp,cAccount;
 			
@@ -156,13 +154,12 @@ namespace BXD
                     #region 每张单可容纳的最大明细数
                     // 900 is the vertical budget in layout units. With yStart 80, rowHeight 23 and
                     // RowNum 12, more than 23 detail rows (80 + 35*23 = 885 fits, 36 rows gives
-                    // 908) flags a second page. Only the flag and yPosition change, and the same
-                    // single table is still built.
+                    // 908) would need a second page. Only yPosition changes, and the same single
+                    // table is still built.
                     if (900 < this.yPosition +(RowNum + k) * this.rowHeight)
                     {
                         //需要增加一个页
                         this.yPosition = this.yStart;
-                        this.hasmorepages = "true";
                     }
                     #endregion
 
@@ -816,7 +813,7 @@ namespace BXD
                             ext = "jpg";
                             imgWidth = imgWidth * iDigitHeight / imgHeight;
                             imgHeight = iDigitHeight;
-                            FootRow2 = FootRow2 + "<image ext='" + ext + "' x='" + this.xPosition.ToString() + "' y='" + (this.yPosition).ToString() + "' width='" + imgWidth.ToString() + "' height='" + imgHeight.ToString() + "'>" + Base64Digit + "</image>";
+                            FootRow2 = FootRow2 + "<image ext='" + ext + "' x='" + this.xPosition.ToString() + "' y='" + this.yPosition.ToString() + "' width='" + imgWidth.ToString() + "' height='" + imgHeight.ToString() + "'>" + Base64Digit + "</image>";
                         }
                         catch (Exception ex)
                         {
