@@ -43,7 +43,6 @@ namespace BXD
 		private string strPersonCode;
 		private string strPersonName;
 		private string strPersonDeptCode;
-		private string strPersonDeptName;
 
 		
 
@@ -420,7 +419,6 @@ namespace BXD
 				this.txtPerson.Text=cls.getPerName(strPersonCode);
 				strPersonName=cls.getPerName(strPersonCode);
 				strPersonDeptCode=ModCommonVariable.g_CurrentPersonDept;
-				strPersonDeptName=cls.getDeptName(strPersonDeptCode);
 			this.btnTijiao.Enabled=false;
 			this.btnDel.Enabled=true;
 			this.btnAdd.Enabled=true;

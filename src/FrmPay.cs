@@ -523,8 +523,8 @@ namespace BXD
             cmbBill.Text = cmbBill.Items[0].ToString();
             #endregion
             m_strPersonCode = YCH.CommonClass.ModCommonVariable.g_CurrentPersonID;
-            clsBXD param_bxd = new clsBXD();
-            m_strPersonName = param_bxd.getPerName(m_strPersonCode);
+            clsBXD objBXD = new clsBXD();
+            m_strPersonName = objBXD.getPerName(m_strPersonCode);
             #region 初始化报销类别;
             string strCommand = "select sysTypeID as ID,cTypeName as 类别名称 from sb_FlowType";
             DataTable dt = Data.GetDataTable(strCommand);

@@ -36,8 +36,6 @@ namespace BXD
 
 		public string TypeID=string.Empty;
 		public string TypeNumber=string.Empty;
-		private string strUserName=string.Empty;
-		private  string strUserPwd=string.Empty;
 		
 
 		public FrmTypeEdit()
@@ -280,11 +278,6 @@ namespace BXD
 			cmbCompName.Items.Add(Data.CompanyName);
 			// The list holds only one company, so it is always selected.
 			cmbCompName.Text = cmbCompName.Items[0].ToString();
-
-			string strPersonid=ModCommonVariable.g_CurrentPersonID;
-            clsBXD mybxd=new clsBXD();
-		
-			strUserName=mybxd.getPerName(strPersonid);//获得人名字
 
 			//当TypeID不为空时，则读
 			if(TypeID.Trim()!=string.Empty)
